@@ -1,0 +1,198 @@
+using System.Text.Json.Serialization;
+namespace valtevik.Services;
+
+// 1️⃣ Define the Serialization Context
+[JsonSourceGenerationOptions(
+    WriteIndented = true,
+    PropertyNameCaseInsensitive = true)]
+
+[JsonSerializable(typeof(AdDto))]
+[JsonSerializable(typeof(List<AdDto>))]
+[JsonSerializable(typeof(DashboardDto))]
+[JsonSerializable(typeof(LoginResponse))]
+[JsonSerializable(typeof(List<ItemDto>))]
+[JsonSerializable(typeof(OrderSummaryDto))]
+[JsonSerializable(typeof(List<OrderSummaryDto>))]
+[JsonSerializable(typeof(VendorKpi))]
+[JsonSerializable(typeof(List<OutstandingDto>))]
+[JsonSerializable(typeof(List<VendorFilterDto>))]
+[JsonSerializable(typeof(List<string>))]
+[JsonSerializable(typeof(List<OrderItemDto>))]
+[JsonSerializable(typeof(PlaceOrderApiResult))]
+[JsonSerializable(typeof(List<NotificationDto>))]
+[JsonSerializable(typeof(Dictionary<string, string>))]
+[JsonSerializable(typeof(LoginRequest))]
+[JsonSerializable(typeof(PlaceOrderRequest))]
+[JsonSerializable(typeof(UpdateCartRequest))]
+[JsonSerializable(typeof(ToggleSavedRequest))]
+internal partial class ApiJsonContext : JsonSerializerContext
+{
+}
+
+// -------------------------------------------------------------------
+// GLOBAL TYPES & MODELS
+// -------------------------------------------------------------------
+public class PlaceOrderRequest
+{
+    public Dictionary<string, CartItemPayload> CartItems { get; set; } = new();
+}
+public class UpdateCartRequest
+{
+    public int Qty { get; set; }
+    public string CartKey { get; set; } = string.Empty;
+}
+public class ToggleSavedRequest
+{
+    public string CartKey { get; set; } = string.Empty;
+}
+public class VendorFilterDto
+{
+    public string Name { get; set; } = "All Vendors";
+    public string Code { get; set; } = "";
+    public override string ToString() => Name;
+}
+public class OrderItemDto
+{
+    public string ItemName { get; set; } = "";
+    public string Company { get; set; } = "";
+    public decimal Rate { get; set; }
+    public int Qty { get; set; }
+    public decimal MRP { get; set; }
+    public decimal Amount { get; set; }
+    public string UserRemarks { get; set; } = "";
+    public bool IsSelected { get; set; }
+}
+public class VendorKpi
+{
+    public string VendorName { get; set; } = "";
+    public int OrderCount { get; set; }
+    public decimal TotalAmount { get; set; }
+    public decimal Outstanding { get; set; }
+}
+
+// ------------------------------------------------
+// Ads
+// ------------------------------------------------
+public class AdDto
+{
+    public int Id { get; set; }
+    public string Title { get; set; } = string.Empty;
+    public string AdType { get; set; } = string.Empty;
+    public string ImageBase64 { get; set; } = string.Empty;
+    public string LinkUrl { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Excluded from JSON; the image travels only as ImageBase64.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public Microsoft.Maui.Controls.ImageSource? ImageSrc
+    {
+        get
+        {
+            // The source is created once and reused; it stays null until ProcessImage has set a
+            // path and the file exists.
+            if (_imageSrc is not null) return _imageSrc;
+            if (!string.IsNullOrEmpty(_cachedFilePath) && System.IO.File.Exists(_cachedFilePath))
+            {
+                _imageSrc = Microsoft.Maui.Controls.ImageSource.FromFile(_cachedFilePath);
+                return _imageSrc;
+            }
+            return null;
+        }
+    }
+    private Microsoft.Maui.Controls.ImageSource? _imageSrc;
+    private string? _cachedFilePath;
+
+    public void ProcessImage()
+    {
+        // With no payload no cache path is set, so ImageSrc returns null even if an earlier run
+        // cached a file.
+        if (string.IsNullOrWhiteSpace(ImageBase64))
+            return;
+
+        var cleanTitle = new string(Title.Where(c => char.IsLetterOrDigit(c)).ToArray());
+        // The name depends only on Id, AdType and the letters/digits of Title, so an ad whose
+        // image changes but keeps these values reuses the old cached file.
+        var fileName = $"ad_{Id}_{AdType}_{cleanTitle}.png";
+        _cachedFilePath = System.IO.Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, fileName);
+
+        if (System.IO.File.Exists(_cachedFilePath))
+        {
+            // A cached file already exists for this name, so the payload is dropped without being
+            // decoded and ImageSrc reads the file instead.
+            ImageBase64 = string.Empty;
+            return;
+        }
+
+        try
+        {
+            var cleanBase64 = ImageBase64.Trim();
+            if (cleanBase64.Contains(" ") || cleanBase64.Contains("\n") || cleanBase64.Contains("\r"))
+            {
+                cleanBase64 = cleanBase64.Replace(" ", "").Replace("\n", "").Replace("\r", "");
+            }
+
+            if (cleanBase64.Contains(","))
+            {
+                // Drops a data-URI prefix such as "data:image/png;base64," so only the payload
+                // reaches the decoder.
+                cleanBase64 = cleanBase64.Substring(cleanBase64.IndexOf(",") + 1);
+            }
+
+            // Throws FormatException on invalid base64; the outer catch logs it, nothing is
+            // written, and ImageSrc stays null.
+            byte[] bytes = Convert.FromBase64String(cleanBase64);
+
+            // Clear from memory immediately to save RAM
+            ImageBase64 = string.Empty;
+
+            // =========================================================
+            // 1️⃣ ANDROID OPTIMIZATION: DOWNSCALE & COMPRESS TO SAVE MEMORY
+            // =========================================================
+            try
+            {
+                var options = new Android.Graphics.BitmapFactory.Options { InJustDecodeBounds = true };
+                // With InJustDecodeBounds set, this call only fills OutWidth/OutHeight and returns
+                // no bitmap, so the real decode below must clear the flag first.
+                Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length, options);
+
+                int reqHeight = AdType == "Interstitial" ? 1000 : 400; // Strict limit for popup 
+                int inSampleSize = 1;
+
+                // Images at or under the target height keep sample size 1 and decode at full size.
+                if (options.OutHeight > reqHeight)
+                {
+                    // Sample size is the height ratio rounded to nearest, so a 2300px-high image
+                    // against a 1000 limit gives 2, decoding about 1150px high; Android only
+                    // honours powers of two, so a rounded 3 acts as 2.
+                    inSampleSize = (int)Math.Round((float)options.OutHeight / (float)reqHeight);
+                }
+
+                options.InSampleSize = inSampleSize;
+                options.InJustDecodeBounds = false;
+                options.InPreferredConfig = Android.Graphics.Bitmap.Config.Rgb565; // Half the memory of ARGB_8888
+
+                using var bitmap = Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length, options);
+                if (bitmap != null)
+                {
+                    using var ms = new System.IO.MemoryStream();
+                    // PNG is lossless, so the quality value 75 is ignored; the re-encode only
+                    // shrinks the file through the reduced pixel size.
+                    bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 75, ms);
+                    bytes = ms.ToArray();
+                }
+            }
+            catch
+            {
+                // Fallback to processing raw bytes if Android graphics API fails/is unavailable
+            }
+            // =========================================================
+
+            System.IO.File.WriteAllBytes(_cachedFilePath, bytes);
+        }
+        catch (System.Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine($"[IMAGE_NEW_DEBUG] ❌ Bitmap.Compose Crash: {ex.Message}");
+        }
+    }
+}

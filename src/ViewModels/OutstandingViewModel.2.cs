@@ -1,0 +1,80 @@
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Input;
+using valtevik.Services;
+
+namespace valtevik.ViewModels;
+
+public partial class OutstandingViewModel : BaseViewModel
+{
+    private readonly valtevik.Services.ApiService _apiService;
+
+    public System.Collections.ObjectModel.ObservableCollection<OutstandingVendorGroup> VendorGroups { get; } = new();
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private decimal _totalOutstanding;
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private decimal _totalBillAmount;
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private decimal _totalBalanceAmount;
+
+    private bool _isFetching;
+
+    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    private bool _isRefreshing = false;
+
+    public OutstandingViewModel(valtevik.Services.ApiService apiService, valtevik.Services.AuthStateService authStateService)
+    {
+        Title = "Outstanding Balance";
+        _apiService = apiService;
+        Profile = authStateService.CurrentUser;
+    }
+
+    [CommunityToolkit.Mvvm.Input.RelayCommand]
+    public async System.Threading.Tasks.Task LoadDataAsync()
+    {
+        // A call made while another load is still running returns at once, so a refresh gesture
+        // during the first fetch doesn't start a second request.
+        if (_isFetching) return;
+        try
+        {
+            _isFetching = true;
+            // An empty list shows the full busy indicator; once groups exist, later loads show
+            // only the refresh spinner.
+            if (VendorGroups.Count == 0) IsBusy = true;
+            else IsRefreshing = true;
+
+            var items = await _apiService.GetOutstandingAsync(null, null);
+            // Cleared only after the await, so the old groups stay on screen while waiting; if the
+            // call throws, they are kept.
+            VendorGroups.Clear();
+            if (items != null && items.Any())
+            {
+                TotalBillAmount = items.Sum(i => i.BillAmount);
+                TotalBalanceAmount = items.Sum(i => i.BalanceAmount);
+
+                // One group per vendor name, sorted by name; items inside a group keep the order
+                // the service returned.
+                var groups = items
+                    .GroupBy(i => i.VendorName)
+                    .Select(g => new OutstandingVendorGroup(g.Key, g.ToList()))
+                    .OrderBy(g => g.VendorName);
+
+                foreach (var group in groups)
+                    VendorGroups.Add(group);
+            }
+        }
+        catch (System.Exception)
+        {
+        }
+        finally
+        {
+            // Reset in every outcome, otherwise the guard above would block every later load.
+            _isFetching = false;
+            IsBusy = false;
+            IsRefreshing = false;
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using valtevik.Services;
+using valtevik.Services.UserProfile;
+using valtevik.Shared.Models;
+using valtevik.Services.Shop;
+
+namespace valtevik.Views;
+
+public partial class InventoryView : ContentPage
+{
+	public InventoryView()
+	{
+		InitializeComponent();
+		
+		// Subscribe to AdDisplayService page changes
+		Services.AdDisplayService.CurrentAdPageChanged += (s, page) =>
+		{
+			System.Diagnostics.Debug.WriteLine($"[InventoryView] Ad page changed event received: {page}");
+			// The handler replaces the carousel's items, so it is marshalled onto the main thread
+			// whatever thread raised the event.
+			MainThread.BeginInvokeOnMainThread(() => {
+				// If the BindingContext is not an InventoryViewModel, the page change is ignored.
+				if (BindingContext is valtevik.ViewModels.InventoryViewModel vm)
+				{
+					System.Diagnostics.Debug.WriteLine($"[InventoryView] Updating AdSectionsSource with NEW collection reference: {page}");
+					
+					// CRITICAL: Force a complete re-render by:
+					// 1. Clearing the CarouselView temporarily
+					// 2. Setting to new page after a brief delay
+					// This prevents partially rendered pages from being cached
+					
+					var currentAds = vm.CurrentAds;  // Save reference before clearing
+					
+					// Clear immediately
+					System.Diagnostics.Debug.WriteLine($"[InventoryView] Clearing CarouselView for fresh render");
+					AdCarousel.ItemsSource = null;
+					
+					// Wait 150ms before re-setting to force DataTemplate re-instantiation
+					var capturedPage = page;
+					var capturedVm = vm;
+					var capturedCurrentAds = currentAds;
+					
+					Dispatcher.GetForCurrentThread().DispatchDelayed(TimeSpan.FromMilliseconds(150), () =>
+					{
+						// Page 0 selects home ads and 1 selects shop ads. Any other value, such as
+						// 2 or -1, falls through to product ads.
+						var collection = capturedPage == 0 ? capturedVm.GetHomeAds() : 
+							(capturedPage == 1 ? capturedVm.GetShopAds() : capturedVm.GetProductAds());
+						
+						System.Diagnostics.Debug.WriteLine($"[InventoryView] Re-setting ItemsSource to {capturedPage} with {collection.Count} items");
+						AdCarousel.ItemsSource = collection;
+						System.Diagnostics.Debug.WriteLine($"[InventoryView] Carousel rendering repaired for page {capturedPage}");
+					});
+				}
+			});
+		};
+	}
+
+	/// <summary>
+	/// AspectFill crops each advertisement image to cover the whole slot rather than letterboxing
+	/// it.
+	/// </summary>
+	private object LoadDataTemplate() =>
+		new Grid
+		{
+			Children =
+			{
+				new Image
+				{
+					Source = new Binding("ImageSrc"),
+					Aspect = Aspect.AspectFill,
+					HorizontalOptions = LayoutOptions.Fill,
+					VerticalOptions = LayoutOptions.Fill
+				}
+			},
+			Padding = new Thickness(0)
+		};
+}

@@ -1,0 +1,57 @@
+using System.Threading.Tasks;
+using Android.Views;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using valtevik.ViewModels;
+
+namespace valtevik.Views
+{
+    public partial class LoginView : ContentPage
+    {
+        public LoginView(LoginViewModel viewModel)
+        {
+            InitializeComponent();
+            BindingContext = viewModel;
+
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                // Starts only on the change to true, so a second start needs IsBusy to go false
+                // first.
+                if (e.PropertyName == nameof(LoginViewModel.IsBusy) && viewModel.IsBusy)
+                {
+                    LineLoader.Progress = 0;
+                    _ = AnimateLoader();
+                }
+            };
+        }
+
+        /// <summary>
+        /// Restarts the bar from 0 every 800 ms until IsBusy turns false. A false IsBusy only stops
+        /// it after the current sweep, so the bar can still move briefly once it is hidden.
+        /// </summary>
+        private async Task AnimateLoader()
+        {
+            while ((BindingContext as LoginViewModel)?.IsBusy == true)
+            {
+                await LineLoader.ProgressTo(1, 800, Microsoft.Maui.Easing.Linear);
+                LineLoader.Progress = 0;
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            var window = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Window;
+            // Paired with the ClearFlags in OnDisappearing, so edge-to-edge layout applies only
+            // while this page is shown.
+            window?.AddFlags(WindowManagerFlags.LayoutNoLimits);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            var window = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Window;
+            window?.ClearFlags(WindowManagerFlags.LayoutNoLimits);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using Foundation;
+
+namespace valtevik
+{
+}
