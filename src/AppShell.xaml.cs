@@ -51,6 +51,7 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(NewItemsView), typeof(NewItemsView));
         Routing.RegisterRoute("CompanyMasterView", typeof(CompanyMasterView));
         Routing.RegisterRoute("helpdesk", typeof(HelpdeskView));
+        Routing.RegisterRoute("reports", typeof(ReportsView));
     }
 
     // ================= PROPERTY =================

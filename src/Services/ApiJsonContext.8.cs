@@ -1,40 +1,30 @@
 using System.Text.Json.Serialization;
 namespace valtevik.Services;
 
-// 1️⃣ Define the Serialization Context
-[JsonSourceGenerationOptions(
-    WriteIndented = true,
-    PropertyNameCaseInsensitive = true)]
-
-[JsonSerializable(typeof(AdDto))]
-[JsonSerializable(typeof(List<AdDto>))]
-[JsonSerializable(typeof(DashboardDto))]
-[JsonSerializable(typeof(LoginResponse))]
-[JsonSerializable(typeof(List<ItemDto>))]
-[JsonSerializable(typeof(OrderSummaryDto))]
-[JsonSerializable(typeof(List<OrderSummaryDto>))]
-[JsonSerializable(typeof(VendorKpi))]
-[JsonSerializable(typeof(List<OutstandingDto>))]
-[JsonSerializable(typeof(List<VendorFilterDto>))]
-[JsonSerializable(typeof(List<string>))]
-[JsonSerializable(typeof(List<OrderItemDto>))]
-[JsonSerializable(typeof(PlaceOrderApiResult))]
-[JsonSerializable(typeof(List<NotificationDto>))]
-[JsonSerializable(typeof(Dictionary<string, string>))]
-[JsonSerializable(typeof(LoginRequest))]
-[JsonSerializable(typeof(PlaceOrderRequest))]
-[JsonSerializable(typeof(UpdateCartRequest))]
-[JsonSerializable(typeof(ToggleSavedRequest))]
-internal partial class ApiJsonContext : JsonSerializerContext
-{
-}
-
 // -------------------------------------------------------------------
 // GLOBAL TYPES & MODELS
 // -------------------------------------------------------------------
 public class PlaceOrderRequest
 {
     public Dictionary<string, CartItemPayload> CartItems { get; set; } = new();
+}
+public class CartItemPayload
+{
+    public int Qty { get; set; }
+}
+/// <summary>
+/// OrderIds maps each vendor's name to the order placed with it.
+/// </summary>
+public class PlaceOrderApiResult
+{
+    public bool Success { get; set; }
+    public string Message { get; set; } = "";
+    public Dictionary<string, string> OrderIds { get; set; } = new();
+}
+public class LoginRequest
+{
+    public string Username { get; set; } = "";
+    public string Password { get; set; } = "";
 }
 public class UpdateCartRequest
 {
@@ -68,6 +58,78 @@ public class VendorKpi
     public int OrderCount { get; set; }
     public decimal TotalAmount { get; set; }
     public decimal Outstanding { get; set; }
+}
+public class DashboardDto
+{
+    public List<VendorKpi> Vendors { get; set; } = new();
+}
+public class BillingSummaryDto
+{
+    public int OrderCount { get; set; }
+    public decimal TotalAmount { get; set; }
+    public List<VendorKpi> Vendors { get; set; } = new();
+}
+public class SalesOrderDetailDto : OrderSummaryDto
+{
+    public List<OrderItemDto> Items { get; set; } = new();
+}
+public class OutstandingDto
+{
+    public string VendorName { get; set; } = "";
+    public string BillNo { get; set; } = "";
+    public DateTime BillDate { get; set; }
+    public DateTime DueDate { get; set; }
+    public decimal BillAmount { get; set; }
+    public decimal BalanceAmount { get; set; }
+}
+public class OutstandingTotalsDto
+{
+    public decimal TotalOutstanding { get; set; }
+    public decimal OutstandingOverdue { get; set; }
+    public decimal OutstandingDueSoon { get; set; }
+}
+public class NotificationDto
+{
+    public int Id { get; set; }
+    public string Title { get; set; } = "";
+    public string Message { get; set; } = "";
+    public DateTime CreatedDate { get; set; }
+}
+public class HelpdeskTicketDto
+{
+    public string TicketNo { get; set; } = "";
+    public string Subject { get; set; } = "";
+    public string Category { get; set; } = "";
+    public string Priority { get; set; } = "";
+    public string Message { get; set; } = "";
+    public string RefOrderId { get; set; } = "";
+    public string Remarks { get; set; } = "";
+    public string AdminRemarks { get; set; } = "";
+    public string Status { get; set; } = "";
+    public DateTime CreatedDate { get; set; }
+    public DateTime UpdatedDate { get; set; }
+
+    public string FormattedCreatedDate => CreatedDate.ToString("dd-MMM-yyyy HH:mm");
+    public string FormattedUpdatedDate => UpdatedDate.ToString("dd-MMM-yyyy HH:mm");
+
+    /// <summary>
+    /// Text colour of the status badge; StatusBgColor gives its background for the same cases.
+    /// </summary>
+    public string StatusColor => Status?.ToUpper() switch
+    {
+        "OPEN" => "#2563EB",
+        "IN PROGRESS" => "#D97706",
+        "RESOLVED" => "#16A34A",
+        _ => "#475569"
+    };
+
+    public string StatusBgColor => Status?.ToUpper() switch
+    {
+        "OPEN" => "#DBEAFE",
+        "IN PROGRESS" => "#FEF3C7",
+        "RESOLVED" => "#DCFCE7",
+        _ => "#F1F5F9"
+    };
 }
 
 // ------------------------------------------------
@@ -146,6 +208,7 @@ public class AdDto
             // Clear from memory immediately to save RAM
             ImageBase64 = string.Empty;
 
+#if ANDROID
             // =========================================================
             // 1️⃣ ANDROID OPTIMIZATION: DOWNSCALE & COMPRESS TO SAVE MEMORY
             // =========================================================
@@ -186,6 +249,7 @@ public class AdDto
             {
                 // Fallback to processing raw bytes if Android graphics API fails/is unavailable
             }
+#endif
             // =========================================================
 
             System.IO.File.WriteAllBytes(_cachedFilePath, bytes);

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Net.Http.Json;
 using System.Text.Json;
-using valtevik.Models;
 
 namespace valtevik.Services
 {
@@ -86,7 +85,7 @@ namespace valtevik.Services
 
         public void DisconnectStream() => _sseClient.Disconnect();
 
-        public async Task<(string message, LoginUser profile)> LoginAsync(string username, string password)
+        public async Task<LoginResponse> LoginAsync(string username, string password)
         {
             // Each credential goes out under two keys, username/usr and password/pwd, so it
             // arrives under either name.
@@ -104,9 +103,8 @@ namespace valtevik.Services
             if (!response.IsSuccessStatusCode)
                 throw new Exception(raw);
 
-            // The profile is read from message.User when present, otherwise from the whole message
-            // object.
-            return ParseEnvelope<LoginUser>(raw, "User");
+            // The whole message object is the login result: Success, Message, Token and Profile.
+            return ParseEnvelope<LoginResponse>(raw);
         }
 
         public async Task LogoutAsync()
@@ -114,10 +112,10 @@ namespace valtevik.Services
             await _httpClient.PostAsync(Constants.LogoutEndpointValue, new StringContent("{}", System.Text.Encoding.UTF8, "application/json"));
         }
 
-        public async Task<LoginUser> GetCustomerProfileAsync()
+        public async Task<UserProfile> GetCustomerProfileAsync()
         {
             var response = await _httpClient.GetAsync(Constants.CustomerProfileEndpointValue);
-            return await HandleResponse<LoginUser>(response);
+            return await HandleResponse<UserProfile>(response);
         }
 
         public async Task<List<OrderSummaryDto>> GetOrdersAsync(string fromDate, string toDate, string search = "", string vendor = "", string partner = "")
@@ -212,6 +210,116 @@ namespace valtevik.Services
             return await HandleResponse<List<OutstandingDto>>(response);
         }
 
+        /// <summary>
+        /// Applies the session that sign-in returned to every later request.
+        /// </summary>
+        public void SetToken(string token) => ApplySessionCookieHeader(token);
+
+        /// <summary>
+        /// Flags go out as 1 or 0; null texts and dates go out as empty strings, which the server
+        /// treats as no filter.
+        /// </summary>
+        public async Task<List<ItemDto>> GetItemsAsync(string search, string vendor, string manufacturer, bool saved, bool otc, bool inStock, string fromDate, string toDate, CancellationToken cancellationToken = default)
+        {
+            var url = Constants.ItemsEndpointValue +
+                      $"?search={Uri.EscapeDataString(search ?? "")}" +
+                      $"&vendor={Uri.EscapeDataString(vendor ?? "")}" +
+                      $"&manufacturer={Uri.EscapeDataString(manufacturer ?? "")}" +
+                      $"&saved={(saved ? 1 : 0)}&otc={(otc ? 1 : 0)}&in_stock={(inStock ? 1 : 0)}" +
+                      $"&from_date={Uri.EscapeDataString(fromDate ?? "")}" +
+                      $"&to_date={Uri.EscapeDataString(toDate ?? "")}";
+            var response = await _httpClient.GetAsync(url, cancellationToken);
+            return await HandleResponse<List<ItemDto>>(response);
+        }
+
+        public async Task<List<string>> GetManufacturersAsync()
+        {
+            var response = await _httpClient.GetAsync(Constants.ManufacturersEndpointValue);
+            return await HandleResponse<List<string>>(response);
+        }
+
+        public async Task<List<ItemDto>> GetCartAsync()
+        {
+            var response = await _httpClient.GetAsync(Constants.CartEndpointValue);
+            return await HandleResponse<List<ItemDto>>(response);
+        }
+
+        /// <summary>
+        /// A quantity of 0 removes the item from the server cart.
+        /// </summary>
+        public async Task UpdateCartAsync(string cartKey, int qty)
+        {
+            var response = await PostJsonAsync(Constants.UpdateCartEndpointValue, new UpdateCartRequest { Qty = qty, CartKey = cartKey });
+            await HandleResponse<Dictionary<string, JsonElement>>(response);
+        }
+
+        public async Task ToggleSavedAsync(string cartKey)
+        {
+            var response = await PostJsonAsync(Constants.ToggleSavedEndpointValue, new ToggleSavedRequest { CartKey = cartKey });
+            await HandleResponse<Dictionary<string, JsonElement>>(response);
+        }
+
+        public async Task<PlaceOrderApiResult> PlaceOrderAsync(PlaceOrderRequest request)
+        {
+            var response = await PostJsonAsync(Constants.PlaceOrderEndpointValue, request);
+            return await HandleResponse<PlaceOrderApiResult>(response);
+        }
+
+        /// <summary>
+        /// Each ad's base64 image is written to the cache folder before the list is returned, so
+        /// ImageSrc is ready to bind.
+        /// </summary>
+        public async Task<List<AdDto>> GetAdsAsync()
+        {
+            var response = await _httpClient.GetAsync(Constants.AdsEndpointValue);
+            var ads = await HandleResponse<List<AdDto>>(response);
+            foreach (var ad in ads)
+                ad.ProcessImage();
+            return ads;
+        }
+
+        public async Task<List<HelpdeskTicketDto>> GetTicketsAsync(string status, string fromDate, string toDate)
+        {
+            var url = Constants.TicketsEndpointValue +
+                      $"?status={Uri.EscapeDataString(status ?? "")}" +
+                      $"&from_date={Uri.EscapeDataString(fromDate ?? "")}" +
+                      $"&to_date={Uri.EscapeDataString(toDate ?? "")}";
+            var response = await _httpClient.GetAsync(url);
+            return await HandleResponse<List<HelpdeskTicketDto>>(response);
+        }
+
+        /// <summary>
+        /// A refused ticket, or a failed call, gives success false with the server's or the
+        /// exception's text as the error.
+        /// </summary>
+        public async Task<(bool success, string ticketNo, string error)> SubmitTicketAsync(HelpdeskTicketDto ticket)
+        {
+            try
+            {
+                var response = await PostJsonAsync(Constants.TicketsEndpointValue, ticket);
+                var raw = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                    return (false, "", raw);
+                return (true, ParseEnvelope<HelpdeskTicketDto>(raw).TicketNo, "");
+            }
+            catch (Exception ex)
+            {
+                return (false, "", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The server hands each notification to this user once.
+        /// </summary>
+        public async Task<List<NotificationDto>> GetNotificationsAsync()
+        {
+            var response = await _httpClient.GetAsync(Constants.NotificationsEndpointValue);
+            return await HandleResponse<List<NotificationDto>>(response);
+        }
+
+        private Task<HttpResponseMessage> PostJsonAsync(string url, object body) =>
+            _httpClient.PostAsync(url, new StringContent(JsonSerializer.Serialize(body), System.Text.Encoding.UTF8, "application/json"));
+
         public async Task<(string message, bool sessionAlive)> PingSessionAsync()
         {
             try
@@ -247,19 +355,19 @@ namespace valtevik.Services
         }
 
         /// <summary>
-        /// Every payload must sit under a "message" object; a missing or non-object message throws.
-        /// When preferredKey exists inside message, that member is read; otherwise the whole
-        /// message object is. A JSON null result throws.
+        /// Every payload must sit under a "message" object or array (list endpoints); a missing
+        /// message, or one of any other kind, throws. When preferredKey exists inside a message
+        /// object, that member is read; otherwise the whole message is. A JSON null result throws.
         /// </summary>
         private static T ParseEnvelope<T>(string raw, string? preferredKey = null)
         {
             using var doc = JsonDocument.Parse(raw);
             if (!doc.RootElement.TryGetProperty("message", out var messageElement) ||
-                messageElement.ValueKind != JsonValueKind.Object)
+                (messageElement.ValueKind != JsonValueKind.Object && messageElement.ValueKind != JsonValueKind.Array))
                 throw new Exception("Invalid API response envelope.");
 
             var payload = messageElement;
-            if (preferredKey is not null &&
+            if (preferredKey is not null && messageElement.ValueKind == JsonValueKind.Object &&
                 messageElement.TryGetProperty(preferredKey, out var preferredElement))
                 payload = preferredElement;
 

@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
@@ -126,9 +127,15 @@ namespace valtevik.ViewModels
             await Shell.Current.GoToAsync($"OrderDetailView?OrderId={order.OrderId}");
         }
 
+        /// <summary>
+        /// Cancelling the popup gives null and keeps the current vendor.
+        /// </summary>
         [RelayCommand]
         public async Task SelectVendorAsync()
         {
+            var result = await Shell.Current.ShowPopupAsync(new VendorSelectionPopup(Vendors));
+            if (result is VendorFilterDto vendor)
+                SelectedVendor = vendor;
         }
     }
 }

@@ -7,13 +7,6 @@ namespace valtevik.ViewModels;
 
 public partial class OutstandingViewModel : BaseViewModel
 {
-    private readonly valtevik.Services.ApiService _apiService;
-
-    public System.Collections.ObjectModel.ObservableCollection<OutstandingVendorGroup> VendorGroups { get; } = new();
-
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
-    private decimal _totalOutstanding;
-
     [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
     private decimal _totalBillAmount;
 
@@ -46,7 +39,7 @@ public partial class OutstandingViewModel : BaseViewModel
             if (VendorGroups.Count == 0) IsBusy = true;
             else IsRefreshing = true;
 
-            var items = await _apiService.GetOutstandingAsync(null, null);
+            var items = await _apiService.GetOutstandingsAsync(null, null);
             // Cleared only after the await, so the old groups stay on screen while waiting; if the
             // call throws, they are kept.
             VendorGroups.Clear();

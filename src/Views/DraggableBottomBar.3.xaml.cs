@@ -17,6 +17,10 @@ namespace valtevik.Views
         private static readonly Color BarTileTextColor = Color.FromArgb("#1E293B");
         private static readonly Color BarBadgeColor = Color.FromArgb("#EF4444");
 
+        private Border SheetBorder;
+        private VerticalStackLayout ExpandedContent;
+        private Grid QuickAccessGrid;
+
         /// <summary>
         /// Builds the whole bar in code: five nav tabs, a hidden quick-access panel and a toggle
         /// arrow, all bound by path to the BindingContext, which must expose NavigateCommand,
@@ -63,9 +67,9 @@ namespace valtevik.Views
                 tabsGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
             }
 
-            tabsGrid.Children.Add(CreateNavigationTab(0, "inventory", "IsInventoryActive", "CatalogueIcon", "InventoryColor", "Products"));
+            tabsGrid.Children.Add(CreateNavigationTab(0, "//inventory", "IsInventoryActive", "CatalogueIcon", "InventoryColor", "Products"));
 
-            var cartTab = CreateNavigationTab(1, "cart", "IsCartActive", "CartIcon", "CartColor", "Cart");
+            var cartTab = CreateNavigationTab(1, "//cart", "IsCartActive", "CartIcon", "CartColor", "Cart");
             var cartBadge = new Border
             {
                 BackgroundColor = BarBadgeColor,
@@ -102,9 +106,9 @@ namespace valtevik.Views
             cartTab.Children.Add(cartBadge);
             tabsGrid.Children.Add(cartTab);
 
-            tabsGrid.Children.Add(CreateNavigationTab(2, "orders", "IsOrdersActive", "OrdersIcon", "OrdersColor", "Orders"));
-            tabsGrid.Children.Add(CreateNavigationTab(3, "outstanding", "IsOutstandingActive", "OutstandingIcon", "OutstandingColor", "Outstanding"));
-            tabsGrid.Children.Add(CreateNavigationTab(4, "profile", "IsProfileActive", "ProfileIcon", "ProfileColor", "Profile"));
+            tabsGrid.Children.Add(CreateNavigationTab(2, "//orders", "IsOrdersActive", "OrdersIcon", "OrdersColor", "Orders"));
+            tabsGrid.Children.Add(CreateNavigationTab(3, "//outstanding", "IsOutstandingActive", "OutstandingIcon", "OutstandingColor", "Outstanding"));
+            tabsGrid.Children.Add(CreateNavigationTab(4, "//profile", "IsProfileActive", "ProfileIcon", "ProfileColor", "Profile"));
             sheetStack.Children.Add(tabsGrid);
 
             ExpandedContent = new VerticalStackLayout

@@ -1,15 +1,15 @@
 using valtevik.Services;
-using valtevik.Services.UserProfile;
-using valtevik.Shared.Models;
-using valtevik.Services.Shop;
 
 namespace valtevik.Views;
 
 public partial class InventoryView : ContentPage
 {
-	public InventoryView()
+	public InventoryView(valtevik.ViewModels.InventoryViewModel viewModel)
 	{
 		InitializeComponent();
+		BindingContext = viewModel;
+		AdCarousel.ItemTemplate = new DataTemplate(LoadDataTemplate);
+		SuggestionsList.ItemTemplate = new DataTemplate(new cj().LoadDataTemplate);
 		
 		// Subscribe to AdDisplayService page changes
 		Services.AdDisplayService.CurrentAdPageChanged += (s, page) =>
@@ -39,7 +39,7 @@ public partial class InventoryView : ContentPage
 					var capturedVm = vm;
 					var capturedCurrentAds = currentAds;
 					
-					Dispatcher.GetForCurrentThread().DispatchDelayed(TimeSpan.FromMilliseconds(150), () =>
+					Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().DispatchDelayed(TimeSpan.FromMilliseconds(150), () =>
 					{
 						// Page 0 selects home ads and 1 selects shop ads. Any other value, such as
 						// 2 or -1, falls through to product ads.
@@ -59,19 +59,32 @@ public partial class InventoryView : ContentPage
 	/// AspectFill crops each advertisement image to cover the whole slot rather than letterboxing
 	/// it.
 	/// </summary>
-	private object LoadDataTemplate() =>
-		new Grid
+	private object LoadDataTemplate()
+	{
+		var image = new Image
+		{
+			Aspect = Aspect.AspectFill,
+			HorizontalOptions = LayoutOptions.Fill,
+			VerticalOptions = LayoutOptions.Fill
+		};
+		image.SetBinding(Image.SourceProperty, new Binding("ImageSrc"));
+		return new Grid
 		{
 			Children =
 			{
-				new Image
-				{
-					Source = new Binding("ImageSrc"),
-					Aspect = Aspect.AspectFill,
-					HorizontalOptions = LayoutOptions.Fill,
-					VerticalOptions = LayoutOptions.Fill
-				}
+				image
 			},
 			Padding = new Thickness(0)
 		};
+	}
+
+	/// <summary>
+	/// Loads the ads and items each time the page appears.
+	/// </summary>
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+		if (BindingContext is valtevik.ViewModels.InventoryViewModel vm)
+			vm.InitializeCommand.Execute(null);
+	}
 }

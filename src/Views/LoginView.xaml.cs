@@ -1,5 +1,7 @@
 using System.Threading.Tasks;
+#if ANDROID
 using Android.Views;
+#endif
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using valtevik.ViewModels;
@@ -41,17 +43,21 @@ namespace valtevik.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+#if ANDROID
             var window = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Window;
             // Paired with the ClearFlags in OnDisappearing, so edge-to-edge layout applies only
             // while this page is shown.
             window?.AddFlags(WindowManagerFlags.LayoutNoLimits);
+#endif
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+#if ANDROID
             var window = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Window;
             window?.ClearFlags(WindowManagerFlags.LayoutNoLimits);
+#endif
         }
     }
 }

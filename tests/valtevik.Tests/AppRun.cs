@@ -1,0 +1,85 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using Host;
+using Microsoft.AspNetCore.Builder;
+using valtevik;
+using valtevik.Views;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace valtevik.Tests;
+
+/// <summary>
+/// One run of the app as a user starts it: a fresh stand-in server, then the host's start.
+/// </summary>
+public sealed class AppRun : IAsyncDisposable
+{
+    public WebApplication Server { get; private init; } = null!;
+    public string ServerUrl { get; private init; } = "";
+    public HostPlatform Host { get; private init; } = null!;
+
+    public static async Task<AppRun> StartAsync()
+    {
+        var (server, url) = await StubServer.StartAsync();
+        Environment.SetEnvironmentVariable("VALTEVIK_API_URL", url);
+        return new AppRun { Server = server, ServerUrl = url, Host = HostPlatform.Start() };
+    }
+
+    public Page? Page => Host.Window.Page;
+
+    /// <summary>
+    /// Signs in through LoginView's fields and command and waits for the shell's Products page.
+    /// </summary>
+    public async Task<AppShell> SignInAsync(string username = "anita", string password = "anita@123")
+    {
+        var login = (ViewModels.LoginViewModel)Page!.BindingContext;
+        login.Username = username;
+        login.Password = password;
+        await login.LoginCommand.ExecuteAsync(null);
+        var shell = await WaitFor(() => Page as AppShell);
+        await WaitFor(() => shell.CurrentPage as InventoryView);
+        return shell;
+    }
+
+    /// <summary>
+    /// Navigates the shell as a tab or tile does and returns the page then shown.
+    /// </summary>
+    public async Task<T> GoToAsync<T>(string route) where T : Page
+    {
+        var shell = (Shell)Page!;
+        await shell.GoToAsync(route);
+        return await WaitFor(() => shell.CurrentPage as T);
+    }
+
+    public static async Task<T> WaitFor<T>(Func<T?> probe, int timeoutMs = 10000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (true)
+        {
+            var value = probe();
+            if (value is not null && value is not false) return value;
+            if (DateTime.UtcNow > until) throw new TimeoutException("The app did not reach the awaited state.");
+            await Task.Delay(50);
+        }
+    }
+
+    public static Task Until(Func<bool> condition, int timeoutMs = 10000) =>
+        WaitFor(() => condition() ? (object)true : null, timeoutMs);
+
+    /// <summary>
+    /// Asks the server directly, as another device of the same customer, what it holds.
+    /// </summary>
+    public async Task<JsonElement> ServerGetAsync(string pathAndQuery, string username = "anita", string password = "anita@123")
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(ServerUrl) };
+        client.DefaultRequestHeaders.Add("X-Api-Key", Constants.ApiKeyValue);
+        var login = await client.PostAsJsonAsync("/api/login", new { username, password });
+        var sid = (await login.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message").GetProperty("Token").GetString();
+        client.DefaultRequestHeaders.Add("X-Session-Id", sid);
+        var response = await client.GetAsync(pathAndQuery);
+        response.EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message");
+    }
+
+    public async ValueTask DisposeAsync() => await Server.StopAsync();
+}
