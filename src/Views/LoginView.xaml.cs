@@ -10,6 +10,8 @@ namespace valtevik.Views
 {
     public partial class LoginView : ContentPage
     {
+        private Task _loaderAnimation = Task.CompletedTask;
+
         public LoginView(LoginViewModel viewModel)
         {
             InitializeComponent();
@@ -18,11 +20,11 @@ namespace valtevik.Views
             viewModel.PropertyChanged += (s, e) =>
             {
                 // Starts only on the change to true, so a second start needs IsBusy to go false
-                // first.
-                if (e.PropertyName == nameof(LoginViewModel.IsBusy) && viewModel.IsBusy)
+                // first, and the last sweep to end: two loops would abort each other's sweep.
+                if (e.PropertyName == nameof(LoginViewModel.IsBusy) && viewModel.IsBusy && _loaderAnimation.IsCompleted)
                 {
                     LineLoader.Progress = 0;
-                    _ = AnimateLoader();
+                    _loaderAnimation = AnimateLoader();
                 }
             };
         }

@@ -51,6 +51,13 @@ public sealed class AppRun : IAsyncDisposable
         return await WaitFor(() => shell.CurrentPage as T);
     }
 
+    /// <summary>
+    /// The views of a page as they stand in its visual tree, the control template's included.
+    /// </summary>
+    public static IEnumerable<T> Views<T>(Element root) =>
+        ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>()
+            .SelectMany(child => (child is T match ? new[] { match } : Array.Empty<T>()).Concat(Views<T>(child)));
+
     public static async Task<T> WaitFor<T>(Func<T?> probe, int timeoutMs = 10000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
