@@ -58,6 +58,12 @@ public sealed class AppRun : IAsyncDisposable
         ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>()
             .SelectMany(child => (child is T match ? new[] { match } : Array.Empty<T>()).Concat(Views<T>(child)));
 
+    /// <summary>
+    /// Waits for a popup of that type to show over the page.
+    /// </summary>
+    public Task<T> PopupAsync<T>() where T : CommunityToolkit.Maui.Views.Popup =>
+        WaitFor(() => (Host.Window.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as T);
+
     public static async Task<T> WaitFor<T>(Func<T?> probe, int timeoutMs = 10000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);

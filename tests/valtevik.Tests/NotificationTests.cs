@@ -1,0 +1,20 @@
+namespace valtevik.Tests;
+
+public class NotificationTests
+{
+    [Fact]
+    public async Task New_server_notifications_are_shown_once_after_sign_in()
+    {
+        await using var run = await AppRun.StartAsync();
+        var shell = await run.SignInAsync();
+
+        await AppRun.Until(() => run.Host.Alerts.Count == 2);
+        Assert.Equal(new[] { "Delivery schedule", "Scheme update" }, run.Host.Alerts.Select(a => a.Title).Order());
+        Assert.Empty((await run.ServerGetAsync("/api/notifications")).EnumerateArray());
+
+        shell.LogoutCommand.Execute(null);
+        await run.SignInAsync();
+        await Task.Delay(500);
+        Assert.Equal(2, run.Host.Alerts.Count);
+    }
+}
