@@ -1,0 +1,27 @@
+using valtevik.ViewModels;
+using valtevik.Views;
+
+namespace valtevik.Tests;
+
+public class ReportsTests
+{
+    [Fact]
+    public async Task The_reports_tile_opens_the_billing_summary_of_the_orders_in_range()
+    {
+        await using var run = await AppRun.StartAsync();
+        var shell = await run.SignInAsync();
+        var bar = AppRun.Views<DraggableBottomBar>(shell.CurrentPage).Single();
+
+        var tile = AppRun.Views<Border>(bar).SelectMany(b => b.GestureRecognizers).OfType<TapGestureRecognizer>().Single(t => Equals(t.CommandParameter, "reports"));
+        tile.Command.Execute(tile.CommandParameter);
+        var page = await AppRun.WaitFor(() => shell.CurrentPage as ReportsView);
+        var vm = (ReportsViewModel)page.BindingContext;
+
+        var from = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        var orders = (await run.ServerGetAsync($"/api/orders?from_date={from:yyyy-MM-dd}&to_date={DateTime.Today:yyyy-MM-dd}")).EnumerateArray().ToList();
+        await AppRun.Until(() => vm.Summary.OrderCount == orders.Count && vm.Summary.Vendors.Count > 0);
+        Assert.Equal(orders.Sum(o => o.GetProperty("Amount").GetDecimal()), vm.Summary.TotalAmount);
+        Assert.Equal(orders.Select(o => o.GetProperty("VendorName").GetString()).Distinct().Order(), vm.Summary.Vendors.Select(v => v.VendorName).Order());
+        Assert.All(vm.Summary.Vendors, v => Assert.True(v.Outstanding > 0));
+    }
+}
