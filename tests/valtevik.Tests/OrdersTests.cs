@@ -70,4 +70,22 @@ public class OrdersTests
         await detailVm.GoBackCommand.ExecuteAsync(null);
         await AppRun.WaitFor(() => shell.CurrentPage as OrdersView);
     }
+
+    [Fact]
+    public async Task Orders_show_the_server_reason_when_the_session_has_ended()
+    {
+        await using var run = await AppRun.StartAsync();
+        await run.SignInAsync();
+        var sid = ((AuthStateService)run.Host.Services.GetService(typeof(AuthStateService))!).SessionCookie;
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", Constants.ApiKeyValue);
+        client.DefaultRequestHeaders.Add("X-Session-Id", sid);
+        (await client.PostAsync(run.ServerUrl + "/api/logout", null)).EnsureSuccessStatusCode();
+
+        var page = await run.GoToAsync<OrdersView>("//orders");
+        await ((OrdersViewModel)page.BindingContext).LoadOrdersCommand.ExecuteAsync(null);
+
+        var alert = run.Host.Alerts.Single(a => a.Title == "Loading Failed");
+        Assert.Contains("Session expired. Please log in again.", alert.Message);
+    }
 }

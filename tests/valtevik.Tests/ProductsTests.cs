@@ -45,4 +45,21 @@ public class ProductsTests
         var adTypes = ((List<AdDto>)carousel.ItemsSource).Select(a => a.AdType).Distinct();
         Assert.Contains(Assert.Single(adTypes), new[] { "Home", "Shop", "Product" });
     }
+
+    [Fact]
+    public async Task Lowering_an_item_to_zero_removes_it_from_the_cart_and_the_server_cart()
+    {
+        await using var run = await AppRun.StartAsync();
+        var shell = await run.SignInAsync();
+        var vm = (InventoryViewModel)shell.CurrentPage.BindingContext;
+        await AppRun.Until(() => vm.Items.Count == 14);
+        var azithromycin = vm.Items.Single(i => i.CartKey == "AZI500_V01");
+
+        for (var tap = 0; tap < 3; tap++)
+            await vm.DecreaseQtyCommand.ExecuteAsync(azithromycin);
+
+        Assert.Equal(0, azithromycin.CartQty);
+        Assert.Empty(((CartStateService)run.Host.Services.GetService(typeof(CartStateService))!).Items);
+        Assert.Empty((await run.ServerGetAsync("/api/cart")).EnumerateArray());
+    }
 }
