@@ -56,7 +56,9 @@ public partial class InventoryViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await Shell.Current.DisplayAlert("Error", "Failed to load products: " + ex.Message, "OK");
+            // A load cut short by signing out has no shell left to report to.
+            if (Shell.Current is Shell shell)
+                await shell.DisplayAlert("Error", "Failed to load products: " + ex.Message, "OK");
         }
         finally
         {

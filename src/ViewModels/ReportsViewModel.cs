@@ -38,7 +38,9 @@ public partial class ReportsViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await Shell.Current.DisplayAlert("Loading Failed", ex.Message, "OK");
+            // A load cut short by signing out has no shell left to report to.
+            if (Shell.Current is Shell shell)
+                await shell.DisplayAlert("Loading Failed", ex.Message, "OK");
         }
         finally
         {
