@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using Host;
-using Microsoft.AspNetCore.Builder;
 using valtevik;
 using valtevik.Views;
 
@@ -10,19 +9,20 @@ using valtevik.Views;
 namespace valtevik.Tests;
 
 /// <summary>
-/// One run of the app as a user starts it: a fresh stand-in server, then the host's start.
+/// One run of the app as a user starts it: a fresh stand-in server, then the host's start. The
+/// server lives as long as the test process, so a page still loading when its test ends never
+/// loses it (the pages' own loads let a failed call escape).
 /// </summary>
-public sealed class AppRun : IAsyncDisposable
+public sealed class AppRun
 {
-    public WebApplication Server { get; private init; } = null!;
     public string ServerUrl { get; private init; } = "";
     public HostPlatform Host { get; private init; } = null!;
 
     public static async Task<AppRun> StartAsync()
     {
-        var (server, url) = await StubServer.StartAsync();
+        var (_, url) = await StubServer.StartAsync();
         Environment.SetEnvironmentVariable("VALTEVIK_API_URL", url);
-        return new AppRun { Server = server, ServerUrl = url, Host = HostPlatform.Start() };
+        return new AppRun { ServerUrl = url, Host = HostPlatform.Start() };
     }
 
     public Page? Page => Host.Window.Page;
@@ -93,6 +93,4 @@ public sealed class AppRun : IAsyncDisposable
         response.EnsureSuccessStatusCode();
         return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("message");
     }
-
-    public async ValueTask DisposeAsync() => await Server.StopAsync();
 }

@@ -14,7 +14,7 @@ public class BottomBarTests
     [Fact]
     public async Task The_bar_navigates_highlights_the_current_tab_expands_and_counts_the_cart()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         var products = (InventoryView)shell.CurrentPage;
         var bar = AppRun.Views<DraggableBottomBar>(products).Single();
@@ -47,7 +47,7 @@ public class BottomBarTests
     [Fact]
     public async Task The_shell_fills_the_current_tab_icon_and_counts_the_cart_in_its_title()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         Assert.Equal("ic_catalogue_filled.svg", shell.CatalogueIcon);
 

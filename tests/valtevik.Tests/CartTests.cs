@@ -10,7 +10,7 @@ public class CartTests
     [Fact]
     public async Task Cart_groups_by_vendor_and_place_order_gives_one_order_per_vendor_then_refuses_an_empty_cart()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync("bharat", "bharat@123");
         var products = (InventoryViewModel)shell.CurrentPage.BindingContext;
         await AppRun.Until(() => products.Items.Count == 14);

@@ -9,7 +9,7 @@ public class CatalogueTests
     [Fact]
     public async Task New_items_lists_the_items_created_in_the_range_and_toggles_saved()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync();
         var page = await run.GoToAsync<NewItemsView>("NewItemsView");
         var vm = (NewItemsViewModel)page.BindingContext;
@@ -32,7 +32,7 @@ public class CatalogueTests
     [Fact]
     public async Task Company_master_pages_manufacturers_searches_expands_and_adds_to_the_cart()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync("bharat", "bharat@123");
         var page = await run.GoToAsync<CompanyMasterView>("CompanyMasterView");
         var vm = (CompanyMasterViewModel)page.BindingContext;

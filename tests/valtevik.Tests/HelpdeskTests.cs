@@ -9,7 +9,7 @@ public class HelpdeskTests
     [Fact]
     public async Task Helpdesk_filters_tickets_and_raises_a_ticket_with_item_remarks_but_refuses_one_without_subject()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync();
         var page = await run.GoToAsync<HelpdeskView>("helpdesk");
         var vm = (HelpdeskViewModel)page.BindingContext;

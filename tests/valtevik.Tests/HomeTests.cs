@@ -8,7 +8,7 @@ public class HomeTests
     [Fact]
     public async Task Home_rotates_the_promo_ads_and_its_buttons_open_their_pages()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         var page = await run.GoToAsync<HomeView>("//home");
         var vm = (DashboardViewModel)page.BindingContext;

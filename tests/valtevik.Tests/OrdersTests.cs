@@ -30,7 +30,6 @@ public class OrdersTests
     public async Task Orders_in_a_date_range_list_newest_first_and_narrow_by_search_and_vendor()
     {
         var (run, page, vm) = await OpenOrdersFromAMonthAgoAsync();
-        await using var _ = run;
         Assert.Equal(new[] { "SO-1005", "SO-1004", "SO-1003", "SO-1002", "SO-1001" }, vm.Orders.Select(o => o.OrderId));
 
         AppRun.Views<SearchBar>(page).Single().Text = "SO-1003";
@@ -56,7 +55,6 @@ public class OrdersTests
     public async Task Tapping_an_order_opens_its_lines_and_back_returns()
     {
         var (run, _, vm) = await OpenOrdersFromAMonthAgoAsync();
-        await using var __ = run;
         var shell = (AppShell)run.Page!;
 
         await vm.GoToDetailCommand.ExecuteAsync(vm.Orders.Single(o => o.OrderId == "SO-1003"));
@@ -74,7 +72,7 @@ public class OrdersTests
     [Fact]
     public async Task Orders_show_the_server_reason_when_the_session_has_ended()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync();
         var sid = ((AuthStateService)run.Host.Services.GetService(typeof(AuthStateService))!).SessionCookie;
         using var client = new HttpClient();

@@ -8,7 +8,7 @@ public class OutstandingTests
     [Fact]
     public async Task Outstanding_shows_totals_and_bills_by_vendor_searches_and_refreshes()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync();
         var page = await run.GoToAsync<OutstandingView>("//outstanding");
         var vm = (OutstandingViewModel)page.BindingContext;

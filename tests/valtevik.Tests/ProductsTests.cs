@@ -9,7 +9,7 @@ public class ProductsTests
     [Fact]
     public async Task Products_lists_searches_adds_to_the_cart_saves_and_rotates_ads()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         var page = (InventoryView)shell.CurrentPage;
         var vm = (InventoryViewModel)page.BindingContext;
@@ -49,7 +49,7 @@ public class ProductsTests
     [Fact]
     public async Task Lowering_an_item_to_zero_removes_it_from_the_cart_and_the_server_cart()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         var vm = (InventoryViewModel)shell.CurrentPage.BindingContext;
         await AppRun.Until(() => vm.Items.Count == 14);

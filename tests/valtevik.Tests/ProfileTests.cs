@@ -10,7 +10,7 @@ public class ProfileTests
     [Fact]
     public async Task Profile_shows_the_customer_and_logout_ends_the_server_session()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         await run.SignInAsync();
         var sid = ((AuthStateService)run.Host.Services.GetService(typeof(AuthStateService))!).SessionCookie;
 

@@ -8,7 +8,7 @@ public class ReportsTests
     [Fact]
     public async Task The_reports_tile_opens_the_billing_summary_of_the_orders_in_range()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
         var bar = AppRun.Views<DraggableBottomBar>(shell.CurrentPage).Single();
 

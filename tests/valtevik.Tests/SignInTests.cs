@@ -9,7 +9,7 @@ public class SignInTests
     [Fact]
     public async Task Sign_in_refuses_empty_and_wrong_credentials_then_opens_the_shell_with_the_server_cart()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
         var login = (LoginViewModel)run.Page!.BindingContext;
         var error = AppRun.Views<Label>(run.Page).First(l => l.TextColor == Colors.Red);
 

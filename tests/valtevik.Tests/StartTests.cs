@@ -7,7 +7,7 @@ public class StartTests
     [Fact]
     public async Task The_app_opens_with_the_login_page()
     {
-        await using var run = await AppRun.StartAsync();
+        var run = await AppRun.StartAsync();
 
         Assert.IsType<LoginView>(run.Page);
     }
