@@ -21,9 +21,18 @@ public class HelpdeskTests
         vm.FilterSearchText = "dam";
         await vm.LoadTicketsCommand.ExecuteAsync(null);
         Assert.Equal("TKT-1002", Assert.Single(vm.Tickets).TicketNo);
-        vm.ViewDetailsCommand.Execute(vm.Tickets[0]);
-        Assert.Contains(AppRun.Views<Label>(page), l => l.Text == "Damage" && l.IsVisible);
-        vm.CloseDetailPopupCommand.Execute(null);
+        var list = AppRun.Views<CollectionView>(page).First();
+        var row = (View)list.ItemTemplate.CreateContent();
+        row.BindingContext = vm.Tickets[0];
+        row.Parent = list;
+        var tap = row.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+        tap.Command.Execute(tap.CommandParameter);
+        var details = AppRun.Views<Grid>(page).Single(g => g.GestureRecognizers.Count > 0);
+        Assert.True(details.IsVisible);
+        var shown = AppRun.Views<Label>(details).Select(l => l.Text).ToList();
+        Assert.Subset(shown.ToHashSet(), new HashSet<string> { "TKT-1002", "Damage", "Two bottles of Ambroxol Cough Syrup arrived broken.", "SO-1003", "Replacement sent with the next delivery; credit note CN-221 issued." });
+        AppRun.Views<Button>(details).Single(b => b.Text == "Close").SendClicked();
+        Assert.False(details.IsVisible);
         vm.ResetFiltersCommand.Execute(null);
         await AppRun.Until(() => vm.FilterStatus == "Open" && vm.Tickets.Count == 1);
 
