@@ -14,9 +14,17 @@ public partial class ReportsView : ContentPage
         BindingContext = _viewModel;
     }
 
+    private bool _loaded;
+
+    /// <summary>
+    /// Loads once when first shown; a closing date popup shows the page again, and the date it
+    /// sets reloads.
+    /// </summary>
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        if (_loaded) return;
+        _loaded = true;
         _viewModel.LoadSummaryCommand.Execute(null);
     }
 

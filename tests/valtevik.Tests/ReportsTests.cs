@@ -6,7 +6,7 @@ namespace valtevik.Tests;
 public class ReportsTests
 {
     [Fact]
-    public async Task The_reports_tile_opens_the_billing_summary_of_the_orders_in_range()
+    public async Task The_reports_tile_opens_the_billing_summary_of_the_orders_in_range_and_the_date_popups_change_it()
     {
         var run = await AppRun.StartAsync();
         var shell = await run.SignInAsync();
@@ -17,11 +17,30 @@ public class ReportsTests
         var page = await AppRun.WaitFor(() => shell.CurrentPage as ReportsView);
         var vm = (ReportsViewModel)page.BindingContext;
 
-        var from = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-        var orders = (await run.ServerGetAsync($"/api/orders?from_date={from:yyyy-MM-dd}&to_date={DateTime.Today:yyyy-MM-dd}")).EnumerateArray().ToList();
-        await AppRun.Until(() => vm.Summary.OrderCount == orders.Count && vm.Summary.Vendors.Count > 0);
-        Assert.Equal(orders.Sum(o => o.GetProperty("Amount").GetDecimal()), vm.Summary.TotalAmount);
-        Assert.Equal(orders.Select(o => o.GetProperty("VendorName").GetString()).Distinct().Order(), vm.Summary.Vendors.Select(v => v.VendorName).Order());
-        Assert.All(vm.Summary.Vendors, v => Assert.True(v.Outstanding > 0));
+        async Task ShowsOrdersBetween(DateTime from, DateTime to)
+        {
+            var orders = (await run.ServerGetAsync($"/api/orders?from_date={from:yyyy-MM-dd}&to_date={to:yyyy-MM-dd}")).EnumerateArray().ToList();
+            await AppRun.Until(() => vm.Summary.OrderCount == orders.Count && vm.Summary.Vendors.Count > 0 && vm.Summary.TotalAmount == orders.Sum(o => o.GetProperty("Amount").GetDecimal()));
+            Assert.Equal(orders.Select(o => o.GetProperty("VendorName").GetString()).Distinct().Order(), vm.Summary.Vendors.Select(v => v.VendorName).Order());
+            Assert.All(vm.Summary.Vendors, v => Assert.True(v.Outstanding > 0));
+        }
+
+        async Task Pick(string button, DateTime date)
+        {
+            AppRun.Views<Button>(page).Single(b => b.Text.StartsWith(button)).SendClicked();
+            var popup = await run.PopupAsync<DateSelectionPopup>();
+            var pickers = AppRun.Views<Picker>(popup).ToList();
+            pickers[0].SelectedItem = date.Year.ToString();
+            pickers[1].SelectedIndex = date.Month - 1;
+            pickers[2].SelectedItem = date.Day.ToString();
+            AppRun.Views<Button>(popup).Single(b => b.Text == "Confirm").SendClicked();
+            await AppRun.Until(() => run.Host.Window.Navigation.ModalStack.Count == 0);
+        }
+
+        await ShowsOrdersBetween(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1), DateTime.Today);
+        await Pick("From", DateTime.Today.AddDays(-30));
+        await ShowsOrdersBetween(DateTime.Today.AddDays(-30), DateTime.Today);
+        await Pick("To", DateTime.Today.AddDays(-20));
+        await ShowsOrdersBetween(DateTime.Today.AddDays(-30), DateTime.Today.AddDays(-20));
     }
 }
