@@ -17,6 +17,8 @@ namespace valtevik.ViewModels
         [ObservableProperty]
         private int _currentAdPosition;
 
+        private bool _adTimerStarted;
+
         public DashboardViewModel(ApiService apiService)
         {
             Title = "Dashboard";
@@ -45,10 +47,11 @@ namespace valtevik.ViewModels
         private void StartAdTimer()
         {
             // With one advert or none there is nothing to rotate, so no timer starts.
-            if (Ads.Count <= 1) return;
+            if (Ads.Count <= 1 || _adTimerStarted) return;
+            _adTimerStarted = true;
 
-            // Returning true keeps the timer running every five seconds; nothing here stops it,
-            // and each call to InitializeAsync starts another one.
+            // Returning true keeps the timer running every five seconds; it starts once per view
+            // model, and goes on with the ads each later InitializeAsync loads.
             Microsoft.Maui.Controls.Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
                 if (Ads.Count > 1)

@@ -26,5 +26,14 @@ public class HomeTests
         await shell.GoToAsync("..");
         await vm.GoToHelpdeskCommand.ExecuteAsync(null);
         await AppRun.WaitFor(() => shell.CurrentPage as HelpdeskView);
+
+        // Shown a fourth time, Home still rotates once per 5 s.
+        var ads = vm.Ads;
+        await shell.GoToAsync("..");
+        await AppRun.Until(() => vm.Ads != ads);
+        var changes = 0;
+        vm.PropertyChanged += (_, e) => changes += e.PropertyName == nameof(vm.CurrentAdPosition) ? 1 : 0;
+        await Task.Delay(5500);
+        Assert.InRange(changes, 1, 2);
     }
 }
