@@ -181,74 +181,71 @@ public partial class DraggableBottomBar : ContentView, INotifyPropertyChanged
         try
         {
             // Define Routes
-            // "//Inventory"     – catalogue / home page
-            // "//AddToCartPage" – Add to Cart page
-            // "//OrdersPage"    – Orders history page
-            // "//ReportsPage"   – Reports page
-            // Guard 2: Check current route - if already on target, do nothing
+            // "//inventory", "//cart", "//orders", "//outstanding", "//profile" – the tabs
+            // "reports", "helpdesk" – pushed on the current tab, e.g. "//inventory/reports"
+            // Guard 2: Check the page now shown (the location's last segment) - if already on target, do nothing
             var currentRoute = Shell.Current?.CurrentState?.Location?.ToString() ?? "";
             // Normalize both routes for comparison
-            var normalizedCurrent = currentRoute.TrimStart('/');
+            var normalizedCurrent = currentRoute.Split('/').Last();
             var normalizedTarget = route.TrimStart('/');
             
             // Log route comparison for debugging
             System.Diagnostics.Debug.WriteLine($"[Navigate] currentRoute='{currentRoute}', normalizedCurrent='{normalizedCurrent}', normalizedTarget='{normalizedTarget}'");
             
             // Improved route matching - handle both routes WITH and WITHOUT prefix
-            var isCatalogueRoute = normalizedCurrent.Contains("Inventory", StringComparison.OrdinalIgnoreCase) ||
-                                   normalizedCurrent.Contains("DashboardPage", StringComparison.OrdinalIgnoreCase);
-            var isCartRoute = normalizedCurrent.Contains("AddToCart", StringComparison.OrdinalIgnoreCase);
-            var isOrdersRoute = normalizedCurrent.Contains("OrdersPage", StringComparison.OrdinalIgnoreCase);
-            var isReportsRoute = normalizedCurrent.Contains("ReportsPage", StringComparison.OrdinalIgnoreCase);
-            var isOutstandingRoute = normalizedCurrent.Contains("OutstandingPage", StringComparison.OrdinalIgnoreCase);
-            var isHelpdeskRoute   = normalizedCurrent.Contains("HelpdeskPage", StringComparison.OrdinalIgnoreCase);
-            var isProfileRoute    = normalizedCurrent.Contains("ProfilePage", StringComparison.OrdinalIgnoreCase);
+            var isCatalogueRoute = normalizedCurrent.Contains("inventory", StringComparison.OrdinalIgnoreCase);
+            var isCartRoute = normalizedCurrent.Contains("cart", StringComparison.OrdinalIgnoreCase);
+            var isOrdersRoute = normalizedCurrent.Contains("orders", StringComparison.OrdinalIgnoreCase);
+            var isReportsRoute = normalizedCurrent.Contains("reports", StringComparison.OrdinalIgnoreCase);
+            var isOutstandingRoute = normalizedCurrent.Contains("outstanding", StringComparison.OrdinalIgnoreCase);
+            var isHelpdeskRoute   = normalizedCurrent.Contains("helpdesk", StringComparison.OrdinalIgnoreCase);
+            var isProfileRoute    = normalizedCurrent.Contains("profile", StringComparison.OrdinalIgnoreCase);
             
             // Guard: If already on the target page, do nothing (prevents blank backgrounds)
-            if (route.Contains("Inventory") && isCatalogueRoute)
+            if (route.Contains("inventory") && isCatalogueRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on catalogue (Inventory), skipping");
                 return; // Already on catalogue - do nothing
             }
-            if (route.Contains("AddToCart") && isCartRoute)
+            if (route.Contains("cart") && isCartRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on AddToCart, skipping");
                 return; // Already on Cart - do nothing
             }
-            if (route.Contains("OrdersPage") && isOrdersRoute)
+            if (route.Contains("orders") && isOrdersRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on OrdersPage, skipping");
                 return; // Already on Orders - do nothing
             }
-            if (route.Contains("ReportsPage") && isReportsRoute)
+            if (route.Contains("reports") && isReportsRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on ReportsPage, skipping");
                 return; // Already on Reports - do nothing
             }
-            if (route.Contains("OutstandingPage") && isOutstandingRoute)
+            if (route.Contains("outstanding") && isOutstandingRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on OutstandingPage, skipping");
                 return; // Already on Outstanding - do nothing
             }
-            if (route.Contains("HelpdeskPage") && isHelpdeskRoute)
+            if (route.Contains("helpdesk") && isHelpdeskRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on HelpdeskPage, skipping");
                 return; // Already on Helpdesk - do nothing
             }
-            if (route.Contains("ProfilePage") && isProfileRoute)
+            if (route.Contains("profile") && isProfileRoute)
             {
                 System.Diagnostics.Debug.WriteLine("[Navigate] Already on ProfilePage, skipping");
                 return; // Already on Profile - do nothing
             }
             
             // Link Updates - set active state BEFORE navigation
-            IsInventoryActive = route.Contains("Inventory");
-            IsCartActive = route.Contains("AddToCart");
-            IsOrdersActive = route.Contains("OrdersPage");
-            IsReportsActive = route.Contains("ReportsPage");
-            IsOutstandingActive = route.Contains("OutstandingPage");
-            IsHelpdeskActive   = route.Contains("HelpdeskPage");
-            IsProfileActive    = route.Contains("ProfilePage");
+            IsInventoryActive = route.Contains("inventory");
+            IsCartActive = route.Contains("cart");
+            IsOrdersActive = route.Contains("orders");
+            IsReportsActive = route.Contains("reports");
+            IsOutstandingActive = route.Contains("outstanding");
+            IsHelpdeskActive   = route.Contains("helpdesk");
+            IsProfileActive    = route.Contains("profile");
 
             if (Shell.Current != null)
             {

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Input;
 using valtevik.ViewModels;
 using valtevik.Views;
 
@@ -5,10 +6,10 @@ namespace valtevik.Tests;
 
 public class BottomBarTests
 {
-    private static void Tap(DraggableBottomBar bar, string route)
+    private static Task Tap(DraggableBottomBar bar, string route)
     {
         var tap = AppRun.Views<View>(bar).SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().Single(t => Equals(t.CommandParameter, route));
-        tap.Command.Execute(tap.CommandParameter);
+        return ((IAsyncRelayCommand<string>)tap.Command).ExecuteAsync(route);
     }
 
     [Fact]
@@ -32,7 +33,19 @@ public class BottomBarTests
         bar.ToggleExpansionCommand.Execute(null);
         await AppRun.Until(() => !bar.IsExpanded && !panel.IsVisible);
 
-        Tap(bar, "//cart");
+        await Tap(bar, "reports");
+        var reports = await AppRun.WaitFor(() => shell.CurrentPage as ReportsView);
+        var reportsBar = AppRun.Views<DraggableBottomBar>(reports).Single();
+        await Tap(reportsBar, "reports");
+        Assert.Equal("//inventory/reports", shell.CurrentState.Location.ToString());
+        Assert.Single(shell.Navigation.NavigationStack.OfType<ReportsView>());
+        await Tap(reportsBar, "//inventory");
+        await AppRun.WaitFor(() => shell.CurrentPage as InventoryView);
+
+        var highlightedBeforeLeaving = false;
+        bar.PropertyChanged += (_, e) => highlightedBeforeLeaving |= e.PropertyName == nameof(bar.IsCartActive) && bar.IsCartActive && shell.CurrentPage is InventoryView;
+        await Tap(bar, "//cart");
+        Assert.True(highlightedBeforeLeaving);
         var cart = await AppRun.WaitFor(() => shell.CurrentPage as CartView);
         Assert.Equal("//cart", shell.CurrentState.Location.ToString());
         var cartBar = AppRun.Views<DraggableBottomBar>(cart).Single();
@@ -40,7 +53,7 @@ public class BottomBarTests
         Assert.Equal(Color.FromArgb("#086338"), cartBar.CartColor);
         Assert.Equal(Color.FromArgb("#64748B"), cartBar.InventoryColor);
 
-        Tap(cartBar, "NewItemsView");
+        await Tap(cartBar, "NewItemsView");
         await AppRun.WaitFor(() => shell.CurrentPage as NewItemsView);
     }
 
