@@ -12,7 +12,8 @@ public class OrdersTests
         await run.SignInAsync();
         var page = await run.GoToAsync<OrdersView>("//orders");
         var vm = (OrdersViewModel)page.BindingContext;
-        await AppRun.Until(() => vm.Vendors.Count == 4);
+        // A date picked while the first load runs would be dropped, as the view model drops any filter change then.
+        await AppRun.Until(() => vm.Vendors.Count == 4 && vm.SelectedVendor != null && !vm.LoadOrdersCommand.IsRunning);
 
         AppRun.Views<Button>(page).First(b => b.Text.StartsWith("From")).SendClicked();
         var popup = await run.PopupAsync<DateSelectionPopup>();
