@@ -64,6 +64,22 @@ public sealed class AppRun
     public Task<T> PopupAsync<T>() where T : CommunityToolkit.Maui.Views.Popup =>
         WaitFor(() => (Host.Window.Navigation.ModalStack.LastOrDefault() as ContentPage)?.Content as T);
 
+    /// <summary>
+    /// Presses the page's date button, picks the date in DateSelectionPopup's pickers, confirms
+    /// and waits for the popup to close.
+    /// </summary>
+    public async Task PickDateAsync(Page page, string button, DateTime date)
+    {
+        Views<Button>(page).Single(b => b.Text.StartsWith(button)).SendClicked();
+        var popup = await PopupAsync<DateSelectionPopup>();
+        var pickers = Views<Picker>(popup).ToList();
+        pickers[0].SelectedItem = date.Year.ToString();
+        pickers[1].SelectedIndex = date.Month - 1;
+        pickers[2].SelectedItem = date.Day.ToString();
+        Views<Button>(popup).Single(b => b.Text == "Confirm").SendClicked();
+        await Until(() => Host.Window.Navigation.ModalStack.Count == 0);
+    }
+
     public static async Task<T> WaitFor<T>(Func<T?> probe, int timeoutMs = 10000)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);

@@ -15,14 +15,8 @@ public class OrdersTests
         // A date picked while the first load runs would be dropped, as the view model drops any filter change then.
         await AppRun.Until(() => vm.Vendors.Count == 4 && vm.SelectedVendor != null && !vm.LoadOrdersCommand.IsRunning);
 
-        AppRun.Views<Button>(page).First(b => b.Text.StartsWith("From")).SendClicked();
-        var popup = await run.PopupAsync<DateSelectionPopup>();
         var from = DateTime.Today.AddDays(-30);
-        var pickers = AppRun.Views<Picker>(popup).ToList();
-        pickers[0].SelectedItem = from.Year.ToString();
-        pickers[1].SelectedIndex = from.Month - 1;
-        pickers[2].SelectedItem = from.Day.ToString();
-        AppRun.Views<Button>(popup).Single(b => b.Text == "Confirm").SendClicked();
+        await run.PickDateAsync(page, "From", from);
         await AppRun.Until(() => vm.FromDate == from && vm.Orders.Count == 5);
         return (run, page, vm);
     }

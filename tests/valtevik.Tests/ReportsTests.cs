@@ -25,22 +25,10 @@ public class ReportsTests
             Assert.All(vm.Summary.Vendors, v => Assert.True(v.Outstanding > 0));
         }
 
-        async Task Pick(string button, DateTime date)
-        {
-            AppRun.Views<Button>(page).Single(b => b.Text.StartsWith(button)).SendClicked();
-            var popup = await run.PopupAsync<DateSelectionPopup>();
-            var pickers = AppRun.Views<Picker>(popup).ToList();
-            pickers[0].SelectedItem = date.Year.ToString();
-            pickers[1].SelectedIndex = date.Month - 1;
-            pickers[2].SelectedItem = date.Day.ToString();
-            AppRun.Views<Button>(popup).Single(b => b.Text == "Confirm").SendClicked();
-            await AppRun.Until(() => run.Host.Window.Navigation.ModalStack.Count == 0);
-        }
-
         await ShowsOrdersBetween(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1), DateTime.Today);
-        await Pick("From", DateTime.Today.AddDays(-30));
+        await run.PickDateAsync(page, "From", DateTime.Today.AddDays(-30));
         await ShowsOrdersBetween(DateTime.Today.AddDays(-30), DateTime.Today);
-        await Pick("To", DateTime.Today.AddDays(-20));
+        await run.PickDateAsync(page, "To", DateTime.Today.AddDays(-20));
         await ShowsOrdersBetween(DateTime.Today.AddDays(-30), DateTime.Today.AddDays(-20));
     }
 }
