@@ -70,7 +70,7 @@ public sealed class AppRun
     /// </summary>
     public async Task PickDateAsync(Page page, string button, DateTime date)
     {
-        Views<Button>(page).Single(b => b.Text.StartsWith(button)).SendClicked();
+        Views<Button>(page).First(b => b.Text.StartsWith(button)).SendClicked();
         var popup = await PopupAsync<DateSelectionPopup>();
         var pickers = Views<Picker>(popup).ToList();
         pickers[0].SelectedItem = date.Year.ToString();
