@@ -147,24 +147,28 @@ namespace valtevik.ViewModels
                 OrderItems.Clear();
                 return;
             }
-            // Fire-and-forget from a synchronous change hook; a slower earlier call can finish
-            // after a newer one and overwrite OrderItems with items of a previously chosen order.
+            // Fire-and-forget from a synchronous change hook; LoadOrderItems drops the result of a
+            // call whose order is no longer the selected one.
             LoadOrderItems(value);
         }
 
         private async Task LoadOrderItems(string orderId)
         {
+            // The earlier order's items go at once, so their selections can't be submitted with
+            // this order while it loads or after its load fails.
+            ShowOrderItems = false;
+            OrderItems.Clear();
             try
             {
                 var (_, items) = await _apiService.GetOrderDetailAsync(orderId);
+                if (orderId != SelectedOrderId) return;
                 OrderItems = new ObservableCollection<OrderItemDto>(items);
-                // The item section is shown only when the order has at least one item; a failed
-                // load hides it but leaves any earlier items in place.
+                // The item section is shown only when the order has at least one item.
                 ShowOrderItems = OrderItems.Any();
             }
             catch
             {
-                ShowOrderItems = false;
+                if (orderId == SelectedOrderId) ShowOrderItems = false;
             }
         }
 
@@ -187,8 +191,7 @@ namespace valtevik.ViewModels
             {
                 // Selected items remarks bana lo
                 var selectedItems = OrderItems.Where(i => i.IsSelected).ToList();
-                // One line per selected item; with nothing selected this is an empty string, which
-                // is sent as Remarks and replaces the free-text Remarks field.
+                // One line per selected item, sent after the typed Remarks; either may be empty.
                 var itemsRemarks = string.Join("\n", selectedItems.Select(i =>
                     $"- {i.ItemName} (Qty: {i.Qty}): {i.UserRemarks}"));
 
@@ -199,7 +202,7 @@ namespace valtevik.ViewModels
                     Priority = SelectedPriority,
                     Message = Message,
                     RefOrderId = SelectedOrderId,
-                    Remarks = itemsRemarks
+                    Remarks = string.Join("\n", new[] { Remarks, itemsRemarks }.Where(r => !string.IsNullOrWhiteSpace(r)))
                 };
 
                 var (success, ticketNo, error) = await _apiService.SubmitTicketAsync(dto);

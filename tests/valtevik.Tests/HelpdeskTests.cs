@@ -45,10 +45,15 @@ public class HelpdeskTests
         Assert.Equal(2, (await run.ServerGetAsync("/api/tickets")).GetArrayLength());
 
         vm.SelectedSubject = "Shortage";
+        vm.SelectedOrderId = vm.OrderIds.First(id => id != "SO-1003");
+        await AppRun.Until(() => vm.ShowOrderItems);
+        vm.OrderItems[0].IsSelected = true;
         vm.SelectedOrderId = "SO-1003";
+        Assert.DoesNotContain(vm.OrderItems, i => i.IsSelected);
         await AppRun.Until(() => vm.ShowOrderItems);
         vm.OrderItems[0].IsSelected = true;
         vm.OrderItems[0].UserRemarks = "2 strips short";
+        vm.Remarks = "Call before delivery";
         var submitting = vm.SubmitTicketCommand.ExecuteAsync(null);
         var success = await run.PopupAsync<HelpdeskSuccessPopup>();
         var ticketNo = AppRun.Views<Label>(success).Single(l => l.Text?.StartsWith("TKT-") == true).Text;
@@ -59,5 +64,6 @@ public class HelpdeskTests
         var stored = (await run.ServerGetAsync("/api/tickets")).EnumerateArray().Single(t => t.GetProperty("TicketNo").GetString() == ticketNo);
         Assert.Equal("SO-1003", stored.GetProperty("RefOrderId").GetString());
         Assert.Contains("2 strips short", stored.GetProperty("Remarks").GetString());
+        Assert.Contains("Call before delivery", stored.GetProperty("Remarks").GetString());
     }
 }
