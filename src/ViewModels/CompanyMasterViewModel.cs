@@ -87,8 +87,6 @@ namespace valtevik.ViewModels
 
                 ManufacturerGroups.Clear();
                 LoadNextBatch();
-                
-                IsRefreshing = false;
             }
             catch (Exception ex)
             {
@@ -97,6 +95,7 @@ namespace valtevik.ViewModels
             finally
             {
                 IsBusy = false;
+                IsRefreshing = false;
             }
         }
 
@@ -163,8 +162,9 @@ namespace valtevik.ViewModels
                     group.Items.Add(item);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", "Failed to load items: " + ex.Message, "OK");
             }
             finally
             {
@@ -184,7 +184,7 @@ namespace valtevik.ViewModels
             }
 
             item.CartQty += 1;
-            // Local cart state changes before the server call and is not rolled back if the call
+            // Local cart state changes before the server call and is rolled back if the call
             // fails.
             _cartService.SyncItemQty(item);
 
@@ -192,7 +192,7 @@ namespace valtevik.ViewModels
             {
                 await _apiService.UpdateCartAsync(item.CartKey, item.CartQty);
             }
-            catch { }
+            catch { item.CartQty -= 1; _cartService.SyncItemQty(item); }
         }
 
         [RelayCommand]
@@ -208,7 +208,7 @@ namespace valtevik.ViewModels
             {
                 await _apiService.UpdateCartAsync(item.CartKey, item.CartQty);
             }
-            catch { }
+            catch { item.CartQty += 1; _cartService.SyncItemQty(item); }
         }
 
         [RelayCommand]

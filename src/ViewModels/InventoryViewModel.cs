@@ -142,7 +142,7 @@ public partial class InventoryViewModel : BaseViewModel
         {
             await _apiService.UpdateCartAsync(item.CartKey, item.CartQty);
         }
-        catch { }
+        catch { item.CartQty -= 1; _cartService.SyncItemQty(item); }
     }
 
     [RelayCommand]
@@ -157,7 +157,7 @@ public partial class InventoryViewModel : BaseViewModel
         {
             await _apiService.UpdateCartAsync(item.CartKey, item.CartQty);
         }
-        catch { }
+        catch { item.CartQty += 1; _cartService.SyncItemQty(item); }
     }
 
     [RelayCommand]

@@ -96,6 +96,18 @@ public sealed class AppRun
         WaitFor(() => condition() ? (object)true : null, timeoutMs);
 
     /// <summary>
+    /// Ends the app's session on the server, as its expiry would.
+    /// </summary>
+    public async Task EndSessionAsync()
+    {
+        var sid = ((Services.AuthStateService)Host.Services.GetService(typeof(Services.AuthStateService))!).SessionCookie;
+        using var client = new HttpClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", Constants.ApiKeyValue);
+        client.DefaultRequestHeaders.Add("X-Session-Id", sid);
+        (await client.PostAsync(ServerUrl + "/api/logout", null)).EnsureSuccessStatusCode();
+    }
+
+    /// <summary>
     /// Asks the server directly, as another device of the same customer, what it holds.
     /// </summary>
     public async Task<JsonElement> ServerGetAsync(string pathAndQuery, string username = "anita", string password = "anita@123")

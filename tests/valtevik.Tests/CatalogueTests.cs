@@ -58,5 +58,11 @@ public class CatalogueTests
         Assert.Equal(1, cart.Items.Single(i => i.CartKey == item.CartKey).CartQty);
         var serverCart = await run.ServerGetAsync("/api/cart", "bharat", "bharat@123");
         Assert.Equal(item.Name, serverCart.EnumerateArray().Single().GetProperty("name").GetString());
+
+        await run.EndSessionAsync();
+        vm.IsRefreshing = true;
+        await vm.InitializeCommand.ExecuteAsync(null);
+        Assert.False(vm.IsRefreshing);
+        Assert.Contains(run.Host.Alerts, a => a.Title == "Error" && a.Message.Contains("Session expired"));
     }
 }
