@@ -39,7 +39,8 @@ namespace valtevik.ViewModels
         public async Task InitializeAsync()
         {
             // A count above 1 means real vendors sit behind the "All Vendors" entry. An empty or
-            // failed fetch leaves the count at 0 or 1, so the next call tries again.
+            // failed fetch leaves the count at 0 or 1, so the next call tries again, unless the
+            // orders loaded since added their vendors.
             if (Vendors.Count > 1) return;
 
             try
@@ -54,7 +55,8 @@ namespace valtevik.ViewModels
                 // orders load.
                 SelectedVendor = Vendors[0];
             }
-            catch { }
+            // The orders still load, for all vendors, and report their own error.
+            catch { LoadOrdersCommand.Execute(null); }
         }
 
         /// <summary>

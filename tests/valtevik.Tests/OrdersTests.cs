@@ -1,4 +1,3 @@
-using valtevik.Services;
 using valtevik.ViewModels;
 using valtevik.Views;
 
@@ -69,14 +68,10 @@ public class OrdersTests
     {
         var run = await AppRun.StartAsync();
         await run.SignInAsync();
-        var sid = ((AuthStateService)run.Host.Services.GetService(typeof(AuthStateService))!).SessionCookie;
-        using var client = new HttpClient();
-        client.DefaultRequestHeaders.Add("X-Api-Key", Constants.ApiKeyValue);
-        client.DefaultRequestHeaders.Add("X-Session-Id", sid);
-        (await client.PostAsync(run.ServerUrl + "/api/logout", null)).EnsureSuccessStatusCode();
+        await run.EndSessionAsync();
 
-        var page = await run.GoToAsync<OrdersView>("//orders");
-        await ((OrdersViewModel)page.BindingContext).LoadOrdersCommand.ExecuteAsync(null);
+        await run.GoToAsync<OrdersView>("//orders");
+        await AppRun.Until(() => run.Host.Alerts.Any(a => a.Title == "Loading Failed"));
 
         var alert = run.Host.Alerts.Single(a => a.Title == "Loading Failed");
         Assert.Contains("Session expired. Please log in again.", alert.Message);
