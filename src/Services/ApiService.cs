@@ -13,7 +13,7 @@ namespace valtevik.Services
         private readonly HttpClient _httpClient;
         private readonly string _baseUrlPlain;
         private readonly SseClient _sseClient;
-        private static readonly Uri NgrokSseTestUrl = new("https://sse-test.example/api/events/stream/?eid=1");
+        private Uri SseStreamUrl => new(_baseUrlPlain + "/api/events/stream/?eid=1");
 
         public ApiService(AuthStateService authStateService)
         {
@@ -80,7 +80,7 @@ namespace valtevik.Services
                 headers[Constants.CustomSessionHeaderValue] = sessionCookie;
             }
 
-            _sseClient.Connect(NgrokSseTestUrl, headers, "Stream", eventHandler, "StartupDiagnostics");
+            _sseClient.Connect(SseStreamUrl, headers, "Stream", eventHandler, "StartupDiagnostics");
         }
 
         public void DisconnectStream() => _sseClient.Disconnect();
@@ -329,9 +329,10 @@ namespace valtevik.Services
                 if (!response.IsSuccessStatusCode)
                     return ("Session Gone", false);
                 var parsed = await ParseSimpleEnvelopeStringAsync(response);
-                // Only the message text decides this: any text without "Invalid API Key" or
-                // "Required", in any case, counts as alive.
-                var sessionAlive = !parsed.Message.Contains("Invalid API Key", StringComparison.OrdinalIgnoreCase) &&
+                // The server's session flag must be true, and the text must hold neither "Invalid
+                // API Key" nor "Required", in any case.
+                var sessionAlive = parsed.SessionAlive &&
+                                   !parsed.Message.Contains("Invalid API Key", StringComparison.OrdinalIgnoreCase) &&
                                    !parsed.Message.Contains("Required", StringComparison.OrdinalIgnoreCase);
                 return (parsed.Message, sessionAlive);
             }

@@ -8,7 +8,7 @@ namespace valtevik
     /// </summary>
     [IntentFilter(new[] { Android.Content.Intent.ActionView }, 
    DataScheme = "com.veldenia.customermobileapp")]
-    [Activity(LaunchMode = Android.Content.PM.LaunchMode.SingleTop, Exported = false)]
+    [Activity(LaunchMode = Android.Content.PM.LaunchMode.SingleTop, Exported = true)]
     public class CallbackActivity : Android.App.Activity
     {
     }
