@@ -56,8 +56,8 @@ namespace valtevik.ViewModels
             IsBusy = true;
             ErrorMessage = string.Empty;
 
-            // Both fields are trimmed, so leading or trailing spaces in the password are not sent.
-            var result = await _apiService.LoginAsync(Username.Trim(), Password.Trim());
+            // Only the username is trimmed; the password is sent as typed.
+            var result = await _apiService.LoginAsync(Username.Trim(), Password);
 
             if (result.Success)
             {

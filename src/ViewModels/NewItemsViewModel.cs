@@ -30,7 +30,7 @@ namespace valtevik.ViewModels
         private DateTime _toDate = DateTime.Now;
 
         [ObservableProperty]
-        private string _daysRangeText = "8 DAYS";
+        private string _daysRangeText = "31 DAYS";
 
         [ObservableProperty]
         private ObservableCollection<ItemDto> _items = new();

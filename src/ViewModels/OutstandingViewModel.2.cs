@@ -43,6 +43,7 @@ public partial class OutstandingViewModel : BaseViewModel
             // Cleared only after the await, so the old groups stay on screen while waiting; if the
             // call throws, they are kept.
             VendorGroups.Clear();
+            TotalBillAmount = TotalBalanceAmount = 0;
             if (items != null && items.Any())
             {
                 TotalBillAmount = items.Sum(i => i.BillAmount);
@@ -59,8 +60,9 @@ public partial class OutstandingViewModel : BaseViewModel
                     VendorGroups.Add(group);
             }
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
+            await Shell.Current.DisplayAlert("Loading Failed", $"Failed to fetch outstanding data:\n\n{ex.Message}", "OK");
         }
         finally
         {

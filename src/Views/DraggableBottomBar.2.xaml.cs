@@ -224,6 +224,9 @@ public partial class DraggableBottomBar : ContentView, INotifyPropertyChanged
     /// </summary>
     void Expand()
     {
+        // A collapse still running would otherwise fight over the height and, when it ends,
+        // clear IsExpanded and hide the content of the expanded sheet.
+        this.AbortAnimation("Collapse");
         IsExpanded = true;
         ArrowIcon = PathToGeometry(PathArrowDown);
         ExpandedContent.IsVisible = true;
@@ -236,6 +239,7 @@ public partial class DraggableBottomBar : ContentView, INotifyPropertyChanged
 
     void Collapse()
     {
+        this.AbortAnimation("Expand");
         ArrowIcon = PathToGeometry(PathArrowUp);
 
         // Collapse starts from the current height and uses the same 16 ms rate and 250 ms length

@@ -92,11 +92,11 @@ public partial class OrderStatusPopup : Popup
         var tasks = new List<Task>
         {
             Confetti1.TranslateTo(-60, -100, 800, Easing.CubicOut),
-            Confetti1.FadeTo(1, 200).ContinueWith(_ => Confetti1.FadeTo(0, 600)),
+            Confetti1.FadeTo(1, 200).ContinueWith(_ => Dispatcher.DispatchAsync(() => Confetti1.FadeTo(0, 600))).Unwrap(),
             Confetti2.TranslateTo(60, -80, 700, Easing.CubicOut),
-            Confetti2.FadeTo(1, 200).ContinueWith(_ => Confetti2.FadeTo(0, 500)),
+            Confetti2.FadeTo(1, 200).ContinueWith(_ => Dispatcher.DispatchAsync(() => Confetti2.FadeTo(0, 500))).Unwrap(),
             Confetti3.TranslateTo(0, -120, 900, Easing.CubicOut),
-            Confetti3.FadeTo(1, 200).ContinueWith(_ => Confetti3.FadeTo(0, 700)),
+            Confetti3.FadeTo(1, 200).ContinueWith(_ => Dispatcher.DispatchAsync(() => Confetti3.FadeTo(0, 700))).Unwrap(),
         };
         await Task.WhenAll(tasks);
     }
