@@ -7,7 +7,7 @@ namespace valtevik.Views;
 
 public partial class InventoryView : ContentPage
 {
-		private sealed partial class cj
+		private sealed partial class SuggestionTemplate
 		{
 				internal object LoadDataTemplate()
 				{

@@ -9,7 +9,7 @@ public partial class InventoryView : ContentPage
 		InitializeComponent();
 		BindingContext = viewModel;
 		AdCarousel.ItemTemplate = new DataTemplate(LoadDataTemplate);
-		SuggestionsList.ItemTemplate = new DataTemplate(new cj().LoadDataTemplate);
+		SuggestionsList.ItemTemplate = new DataTemplate(new SuggestionTemplate().LoadDataTemplate);
 		
 		// Subscribe to AdDisplayService page changes
 		Services.AdDisplayService.CurrentAdPageChanged += (s, page) =>
