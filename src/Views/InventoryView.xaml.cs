@@ -28,27 +28,21 @@ public partial class InventoryView : ContentPage
 					// 2. Setting to new page after a brief delay
 					// This prevents partially rendered pages from being cached
 					
-					var currentAds = vm.CurrentAds;  // Save reference before clearing
-					
 					// Clear immediately
 					System.Diagnostics.Debug.WriteLine($"[InventoryView] Clearing CarouselView for fresh render");
 					AdCarousel.ItemsSource = null;
 					
 					// Wait 150ms before re-setting to force DataTemplate re-instantiation
-					var capturedPage = page;
-					var capturedVm = vm;
-					var capturedCurrentAds = currentAds;
-					
 					Microsoft.Maui.Dispatching.Dispatcher.GetForCurrentThread().DispatchDelayed(TimeSpan.FromMilliseconds(150), () =>
 					{
 						// Page 0 selects home ads and 1 selects shop ads. Any other value, such as
 						// 2 or -1, falls through to product ads.
-						var collection = capturedPage == 0 ? capturedVm.GetHomeAds() : 
-							(capturedPage == 1 ? capturedVm.GetShopAds() : capturedVm.GetProductAds());
+						var collection = page == 0 ? vm.GetHomeAds() : 
+							(page == 1 ? vm.GetShopAds() : vm.GetProductAds());
 						
-						System.Diagnostics.Debug.WriteLine($"[InventoryView] Re-setting ItemsSource to {capturedPage} with {collection.Count} items");
+						System.Diagnostics.Debug.WriteLine($"[InventoryView] Re-setting ItemsSource to {page} with {collection.Count} items");
 						AdCarousel.ItemsSource = collection;
-						System.Diagnostics.Debug.WriteLine($"[InventoryView] Carousel rendering repaired for page {capturedPage}");
+						System.Diagnostics.Debug.WriteLine($"[InventoryView] Carousel rendering repaired for page {page}");
 					});
 				}
 			});
