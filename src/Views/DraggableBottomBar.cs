@@ -122,7 +122,7 @@ public partial class DraggableBottomBar : ContentView, INotifyPropertyChanged
     private int _cartItemCount;
     public int CartItemCount { get => _cartItemCount; set => SetProperty(ref _cartItemCount, value); }
 
-    private Color _activeColor = Color.FromArgb("#086338");
+    private Color _activeColor = BarAccentColor;
     private Color _inactiveColor = Color.FromArgb("#64748B");
 
     private Color _inventoryColor = Color.FromArgb("#64748B");
@@ -158,7 +158,7 @@ public partial class DraggableBottomBar : ContentView, INotifyPropertyChanged
     public bool IsHelpdeskActive   { get => _isHelpdeskActive;   set => SetProperty(ref _isHelpdeskActive, value); }
     public bool IsProfileActive    { get => _isProfileActive;     set => SetProperty(ref _isProfileActive, value); }
 
-    public Color ActiveBgColor => Color.FromArgb("#DCFCE7");
+    public Color ActiveBgColor => BarActiveTabColor;
     public Color InactiveBgColor => Colors.Transparent;
 
     // Navigation Guard - prevent concurrent navigation
