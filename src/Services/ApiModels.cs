@@ -146,7 +146,7 @@ public class AdDto
     /// <summary>
     /// Excluded from JSON; the image travels only as ImageBase64.
     /// </summary>
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public Microsoft.Maui.Controls.ImageSource? ImageSrc
     {
         get

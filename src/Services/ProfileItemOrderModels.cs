@@ -29,31 +29,31 @@ public class LoginResponse
     public UserProfile Profile { get; set; } = new();
 }
 
-public class ItemDto : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
+public class ItemDto : ObservableObject
 {
-    [System.Text.Json.Serialization.JsonPropertyName("name")] public string Name { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("packSize")] public string PackSize { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("boxSize")] public string BoxSize { get; set; } = "";
+    [JsonPropertyName("name")] public string Name { get; set; } = "";
+    [JsonPropertyName("packSize")] public string PackSize { get; set; } = "";
+    [JsonPropertyName("boxSize")] public string BoxSize { get; set; } = "";
     /// <summary>
     /// Hidden for blank, "0" and "0.00" after trimming; any other text, such as "0.0", still shows
     /// the box size.
     /// </summary>
     public bool IsBoxVisible => !string.IsNullOrWhiteSpace(BoxSize) && BoxSize.Trim() != "0" && BoxSize.Trim() != "0.00";
 
-    [System.Text.Json.Serialization.JsonPropertyName("price")] public decimal Price { get; set; }
-    [System.Text.Json.Serialization.JsonPropertyName("ptr")] public decimal PTR { get; set; }
-    [System.Text.Json.Serialization.JsonPropertyName("pts")] public decimal PTS { get; set; }
-    [System.Text.Json.Serialization.JsonPropertyName("stock")] public decimal Stock { get; set; }
+    [JsonPropertyName("price")] public decimal Price { get; set; }
+    [JsonPropertyName("ptr")] public decimal PTR { get; set; }
+    [JsonPropertyName("pts")] public decimal PTS { get; set; }
+    [JsonPropertyName("stock")] public decimal Stock { get; set; }
     
-    [System.Text.Json.Serialization.JsonPropertyName("manufacturer")] public string Manufacturer { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("partnerCode")] public string PartnerCode { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("vendorName")] public string VendorName { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("itemCode")] public string ItemCode { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("itemAlterCode")] public string ItemAlterCode { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("scheme")] public string Scheme { get; set; } = "";
+    [JsonPropertyName("manufacturer")] public string Manufacturer { get; set; } = "";
+    [JsonPropertyName("partnerCode")] public string PartnerCode { get; set; } = "";
+    [JsonPropertyName("vendorName")] public string VendorName { get; set; } = "";
+    [JsonPropertyName("itemCode")] public string ItemCode { get; set; } = "";
+    [JsonPropertyName("itemAlterCode")] public string ItemAlterCode { get; set; } = "";
+    [JsonPropertyName("scheme")] public string Scheme { get; set; } = "";
 
     private int _cartQty;
-    [System.Text.Json.Serialization.JsonPropertyName("cartQty")]
+    [JsonPropertyName("cartQty")]
     public int CartQty
     {
         get => _cartQty;
@@ -63,17 +63,17 @@ public class ItemDto : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     }
 
     private bool _isSaved;
-    [System.Text.Json.Serialization.JsonPropertyName("isSaved")]
+    [JsonPropertyName("isSaved")]
     public bool IsSaved
     {
         get => _isSaved;
         set => SetProperty(ref _isSaved, value);
     }
 
-    [System.Text.Json.Serialization.JsonIgnore]
+    [JsonIgnore]
     public bool IsInCart => CartQty > 0;
 
-    [System.Text.Json.Serialization.JsonPropertyName("otc")] public bool OTC { get; set; }
+    [JsonPropertyName("otc")] public bool OTC { get; set; }
     public bool IsOtc => OTC;
 
     /// <summary>
@@ -81,8 +81,8 @@ public class ItemDto : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     /// entries, e.g. "A12" and "P1" give "A12_P1".
     /// </summary>
     public string CartKey => $"{ItemAlterCode}_{PartnerCode}";
-    [System.Text.Json.Serialization.JsonPropertyName("customerId")] public string CustomerId { get; set; } = "";
-    [System.Text.Json.Serialization.JsonPropertyName("creationdate")] public string CreationDate { get; set; } = "";
+    [JsonPropertyName("customerId")] public string CustomerId { get; set; } = "";
+    [JsonPropertyName("creationdate")] public string CreationDate { get; set; } = "";
 
     /// <summary>
     /// Takes the number before the first '+', halves it and rounds up: "5+1" gives "3", "10+2"

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using valtevik.Services;
 
@@ -7,26 +8,26 @@ namespace valtevik.ViewModels;
 
 public partial class OutstandingViewModel : BaseViewModel
 {
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private decimal _totalBillAmount;
 
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private decimal _totalBalanceAmount;
 
     private bool _isFetching;
 
-    [CommunityToolkit.Mvvm.ComponentModel.ObservableProperty]
+    [ObservableProperty]
     private bool _isRefreshing = false;
 
-    public OutstandingViewModel(valtevik.Services.ApiService apiService, valtevik.Services.AuthStateService authStateService)
+    public OutstandingViewModel(ApiService apiService, AuthStateService authStateService)
     {
         Title = "Outstanding Balance";
         _apiService = apiService;
         Profile = authStateService.CurrentUser;
     }
 
-    [CommunityToolkit.Mvvm.Input.RelayCommand]
-    public async System.Threading.Tasks.Task LoadDataAsync()
+    [RelayCommand]
+    public async Task LoadDataAsync()
     {
         // A call made while another load is still running returns at once, so a refresh gesture
         // during the first fetch doesn't start a second request.
@@ -60,7 +61,7 @@ public partial class OutstandingViewModel : BaseViewModel
                     VendorGroups.Add(group);
             }
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             await Shell.Current.DisplayAlert("Loading Failed", $"Failed to fetch outstanding data:\n\n{ex.Message}", "OK");
         }

@@ -6,11 +6,11 @@ namespace valtevik.ViewModels;
 
 public partial class ProfileViewModel : BaseViewModel
 {
-    private readonly valtevik.Services.AuthStateService _authStateService;
-    private readonly valtevik.Services.ApiService _apiService;
-    private readonly valtevik.Services.AppNotificationService _notificationService;
+    private readonly AuthStateService _authStateService;
+    private readonly ApiService _apiService;
+    private readonly AppNotificationService _notificationService;
 
-    public ProfileViewModel(valtevik.Services.AuthStateService authStateService, valtevik.Services.ApiService apiService, valtevik.Services.AppNotificationService notificationService)
+    public ProfileViewModel(AuthStateService authStateService, ApiService apiService, AppNotificationService notificationService)
     {
         _authStateService = authStateService;
         _apiService = apiService;
@@ -19,7 +19,7 @@ public partial class ProfileViewModel : BaseViewModel
         Profile = _authStateService.CurrentUser;
     }
 
-    [CommunityToolkit.Mvvm.Input.RelayCommand]
+    [RelayCommand]
     private void Logout()
     {
         // The session is ended before navigating, so the login page never sees the old user.

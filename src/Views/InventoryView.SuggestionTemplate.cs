@@ -11,10 +11,10 @@ public partial class InventoryView : ContentPage
 		{
 				internal object LoadDataTemplate()
 				{
-						var searchIcon = new global::Microsoft.Maui.Controls.Shapes.Path
+						var searchIcon = new Microsoft.Maui.Controls.Shapes.Path
 						{
-								Data = (global::Microsoft.Maui.Controls.Shapes.Geometry)new PathGeometryConverter().ConvertFromInvariantString("M15.5 14h-.79l-.28-.27A6.471 6.471 0 0 0 16 9.5 6.5 6.5 0 1 0 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z"),
-								Fill = new SolidColorBrush(new global::Microsoft.Maui.Graphics.Color(0.79607844f, 0.8352941f, 0.88235295f, 1f)),
+								Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M15.5 14h-.79l-.28-.27A6.471 6.471 0 0 0 16 9.5 6.5 6.5 0 1 0 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z"),
+								Fill = new SolidColorBrush(Color.FromArgb("#CBD5E1")),
 								WidthRequest = 15.0,
 								HeightRequest = 15.0,
 								Aspect = Stretch.Uniform,
@@ -26,7 +26,7 @@ public partial class InventoryView : ContentPage
 						var suggestionLabel = new Label
 						{
 								FontSize = 13.0,
-								TextColor = new global::Microsoft.Maui.Graphics.Color(0.11764706f, 0.16078432f, 0.23137255f, 1f),
+								TextColor = Color.FromArgb("#1E293B"),
 								VerticalOptions = LayoutOptions.Center,
 								LineBreakMode = LineBreakMode.TailTruncation
 						};
@@ -38,7 +38,7 @@ public partial class InventoryView : ContentPage
 						var divider = new BoxView
 						{
 								HeightRequest = 1.0,
-								BackgroundColor = new global::Microsoft.Maui.Graphics.Color(0.94509804f, 0.9607843f, 0.9764706f, 1f),
+								BackgroundColor = Color.FromArgb("#F1F5F9"),
 								VerticalOptions = LayoutOptions.End
 						};
 						// Spanning both columns with End alignment puts the divider under icon and
